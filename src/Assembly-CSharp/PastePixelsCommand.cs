@@ -1,0 +1,430 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace ValbeVan
+{
+    public class PastePixelsCommand : Command
+    {
+        public PastePixelsCommand( List<IntRect> rects, List<Color32[]> pixels,
+            Dictionary<int, int> relativePixelAssignments, bool pasteAssignments )
+        {
+            this.SelectionHandler.SelectionRects = rects;
+            _lastMousePixelPos = new IntVector2( -1, -1 );
+
+            // Copy pixels
+            _pastedPixels = new List<Color32[]>();
+            foreach (var pArray in pixels)
+            {
+                var arr = new Color32[pArray.Length];
+                pArray.CopyTo( arr, 0 );
+                _pastedPixels.Add( arr );
+            }
+            // Copy assignments
+            _pixelAssignments = new Dictionary<int,int>(relativePixelAssignments);
+            _pasteAssignments = pasteAssignments;
+
+
+            // Save all currLayerData.Pixels
+            _oldPixels = new Color32[Editor.Anim.Width * Editor.Anim.Height];
+            Editor.CurrentLayerData.Pixels.CopyTo( _oldPixels, 0 );
+            // Save all currLayerData.PixelAssignments
+            _oldPixelAssignments = new Dictionary<int, PixelAssignmentData>( Editor.CurrentLayerData.PixelAssignments );
+
+            // Save selection
+            _hadOldSelection = Editor.SelectionHandler.IsSelectionActive;
+            _oldSelectionRects = new List<IntRect>();
+            _oldSelectionRects.AddRange( Editor.SelectionHandler.SelectionRects );
+
+            CommandType = CommandType.PastePixels;
+        }
+
+
+        public CanvasPanel CanvasPanel
+        {
+            get { return Editor.CanvasPanel; }
+        }
+
+        public SelectionHandler SelectionHandler
+        {
+            get { return Editor.SelectionHandler; }
+        }
+
+        public List<IntRect> SelectionRects
+        {
+            get { return Editor.SelectionHandler.SelectionRects; }
+        }
+
+
+        public override void Begin()
+        {
+            // Generate the paste rects
+            for (int i = 0; i < SelectionRects.Count; ++i)
+            {
+                var r = SelectionRects[i];
+                var p = _pastedPixels[i];
+                _rectDatas.Add( new PasteRectData( (v, vr) => new IntVector2( v.x, v.y ),
+                    v => new IntVector2( v.x, v.y ),
+                    r,
+                    p ) );
+
+                if (Editor.MirroringHandler.MirrorX)
+                {
+                    var mirroredRects = Editor.MirroringHandler.GetHorizontallyMirroredIntRect( r );
+                    foreach (var mr in mirroredRects)
+                    {
+                        _rectDatas.Add( new PasteRectData( (v, vr) => new IntVector2( vr.width - 1 - v.x, v.y ),
+                            v => new IntVector2( -v.x, v.y ),
+                            mr,
+                            p ) );
+                    }
+                }
+
+                if (Editor.MirroringHandler.MirrorY)
+                {
+                    var mirroredRects = Editor.MirroringHandler.GetVerticallyMirroredIntRect( r );
+                    foreach (var mr in mirroredRects)
+                    {
+                        _rectDatas.Add( new PasteRectData( (v, vr) => new IntVector2( v.x, vr.height - 1 - v.y ),
+                            v => new IntVector2( v.x, -v.y ),
+                            mr,
+                            p ) );
+                    }
+                }
+
+                if (Editor.MirroringHandler.MirrorX && Editor.MirroringHandler.MirrorY)
+                {
+                    var mirroredRects = Editor.MirroringHandler.GetBothMirroredIntRect( r );
+                    foreach (var mr in mirroredRects)
+                    {
+                        _rectDatas.Add( new PasteRectData( (v, vr) => new IntVector2( vr.width - 1 - v.x, vr.height - 1 - v.y ),
+                            v => new IntVector2( -v.x, -v.y ),
+                            mr,
+                            p ) );
+                    }
+                }
+
+                if (Editor.MirroringHandler.MirrorDiamondX)
+                {
+                    var mirroredRects = Editor.MirroringHandler.GetHorizontallyMirroredIntRectDiamond( r );
+                    foreach (var mr in mirroredRects)
+                    {
+                        _rectDatas.Add( new PasteRectData( (v, vr) => new IntVector2( vr.width - 1 - v.y, vr.height - 1 - v.x ),
+                            v => new IntVector2( -v.y, -v.x ),
+                            mr,
+                            p ) );
+                    }
+                }
+
+                if (Editor.MirroringHandler.MirrorDiamondY)
+                {
+                    var mirroredRects = Editor.MirroringHandler.GetVerticallyMirroredIntRectDiamond( r );
+                    foreach (var mr in mirroredRects)
+                    {
+                        _rectDatas.Add( new PasteRectData( (v, vr) => new IntVector2( v.y, v.x ),
+                            v => new IntVector2( v.y, v.x ),
+                            mr,
+                            p ) );
+                    }
+                }
+
+                if (Editor.MirroringHandler.MirrorDiamondX && Editor.MirroringHandler.MirrorDiamondY)
+                {
+                    var mirroredRects = Editor.MirroringHandler.GetBothMirroredIntRectDiamond( r );
+                    foreach (var mr in mirroredRects)
+                    {
+                        _rectDatas.Add( new PasteRectData( (v, vr) => new IntVector2( vr.width - 1 - v.x, vr.height - 1 - v.y ),
+                            v => new IntVector2( -v.x, -v.y ),
+                            mr,
+                            p ) );
+                    }
+                }
+
+                if (Editor.MirroringHandler.AllMirror)
+                {
+                    var mirroredRects1 = Editor.MirroringHandler.GetAllMirroredIntRect1( r );
+                    foreach (var mr in mirroredRects1)
+                    {
+                        _rectDatas.Add( new PasteRectData( (v, vr) => new IntVector2( vr.width - 1 - v.y, v.x ),
+                            v => new IntVector2( -v.y, v.x ),
+                            mr,
+                            p ) );
+                    }
+
+                    var mirroredRects2 = Editor.MirroringHandler.GetAllMirroredIntRect2( r );
+                    foreach (var mr in mirroredRects2)
+                    {
+                        _rectDatas.Add( new PasteRectData( (v, vr) => new IntVector2( v.y, vr.height - 1 - v.x ),
+                            v => new IntVector2( v.y, -v.x ),
+                            mr,
+                            p ) );
+                    }
+                }
+            }
+            SelectionHandler.IsSelectionActive = true;
+
+            Refresh();
+        }
+
+
+        public override void Update( float dt )
+        {
+            if (Input.GetMouseButtonDown( (int) MouseButton.Left ))
+            {
+                int selectionX, selectionY;
+                if (CanvasPanel.GetPixelPosForMousePos( CanvasPanel.MousePosAABB, out selectionX, out selectionY ))
+                {
+                    // If the start pos is inside the selection we're about to paste into, start drag operation
+                    if (Editor.SelectionHandler.DoesSelectionContainPos( new IntVector2(selectionX, selectionY )))
+                    {
+                        _startPixelPos = CanvasPanel.GetOutOfBoundsPixelPosForMousePos( CanvasPanel.MousePosAABB );
+                    }
+                    else
+                    {
+                        Cancel();
+                    }
+                }
+            }
+
+            else if (Input.GetMouseButtonUp( (int) MouseButton.Left ))
+            {
+                if (_lastMousePixelPos.Equals( _startPixelPos ))
+                {
+                    Cancel();
+                }
+                else
+                {
+                    Finish();
+                }
+            }
+
+            else if (Input.GetMouseButton( (int) MouseButton.Left ))
+            {
+                var currMousePixelPos = CanvasPanel.GetOutOfBoundsPixelPosForMousePos( CanvasPanel.MousePosAABB );
+                // If the dragged mouse pixel pos has changed
+                if (!currMousePixelPos.Equals( _lastMousePixelPos ))
+                {
+                    _lastMousePixelPos = currMousePixelPos;
+                    _currMoveAmount = new IntVector2( currMousePixelPos.x - _startPixelPos.x,
+                        currMousePixelPos.y - _startPixelPos.y );
+                    Refresh();
+                }
+            }
+        }
+
+
+        private void Refresh()
+        {
+            // Reset all pixels to states before pasting
+            for (int i = 0; i < Editor.CurrentLayerData.Pixels.Length; ++i)
+            {
+                Editor.CurrentLayerData.Pixels[i] = _oldPixels[i];
+            }
+            Editor.CurrentLayerData.PixelAssignments.Clear();
+            foreach (var kvp in _oldPixelAssignments)
+            {
+                Editor.PixelAssignmentHandler.AssignPixel( Editor.CurrentFrameNum, Editor.CurrentLayerNum,
+                    kvp.Key, kvp.Value.pixelDataIndex );
+            }
+
+            foreach (var pr in _rectDatas)
+            {
+                var pixelFunc = pr.pixelFunc;
+                var moveFunc = pr.moveFunc;
+                var rect = pr.rect;
+                var pixels = pr.pixels;
+
+                for (int x = 0; x < rect.width; ++x)
+                {
+                    for (int y = 0; y < rect.height; ++y)
+                    {
+                        var pastedPixelIndex = y * rect.width + x;
+                        // Don't paint alpha 0 pixels
+                        // This is really important, because dragging causes PasteRectData positions to go out of bounds often,
+                        // causing incorrect alias memory modifications
+                        if (pixels[pastedPixelIndex].a <= 0)
+                            continue;
+
+                        var moveAmount = moveFunc.Invoke( _currMoveAmount );
+                        var newRect = new IntRect( rect.xMin + moveAmount.x, rect.yMin + moveAmount.y,
+                            rect.width, rect.height );
+
+                        var selectionRectPixelPos = pixelFunc.Invoke( new IntVector2(x, y), newRect );
+                        var canvasPixelPos = GetCanvasPixelPosForRectPixelPos( selectionRectPixelPos.x, selectionRectPixelPos.y,
+                            newRect );
+
+                        if (CanvasPanel.IsPixelPosInBounds( canvasPixelPos ))
+                        {
+                            int canvasPixelIndex = CanvasPanel.GetGridIndexForPixelPos( canvasPixelPos );
+                            Editor.CurrentLayerData.Pixels[canvasPixelIndex] = pixels[pastedPixelIndex];
+
+                            // Paint the copied assignment pixel data
+                            if (_pasteAssignments && _pixelAssignments.ContainsKey( pastedPixelIndex ))
+                            {
+                                Editor.PixelAssignmentHandler.AssignPixel( Editor.CurrentFrameNum, Editor.CurrentLayerNum,
+                                    canvasPixelIndex, _pixelAssignments[pastedPixelIndex] );
+                            }
+                        }
+                    }
+                }
+            }
+
+            // Adjust selection rects as well
+            var movedOldSelection = new List<IntRect>();
+            foreach (var r in _oldSelectionRects)
+            {
+                movedOldSelection.Add( r + _currMoveAmount );
+            }
+            SelectionHandler.SelectionRects = movedOldSelection;
+
+            Editor.CurrentLayerContentsChanged = true;
+            Editor.CurrentFrameContentsChanged = true;
+        }
+
+
+        public override void Finish()
+        {
+            // Save all currLayerData.Pixels
+            _newPixels = new Color32[Editor.Anim.Width * Editor.Anim.Height];
+            Editor.CurrentLayerData.Pixels.CopyTo( _newPixels, 0 );
+            // Save all currLayerData.PixelAssignments
+            _newPixelAssignments = new Dictionary<int, PixelAssignmentData>( Editor.CurrentLayerData.PixelAssignments );
+
+            // Cut selection rect to not span off of canvas
+            var clippedRects = new List<IntRect>();
+            var canvasRect = new IntRect(IntVector2.Zero, new IntVector2( Editor.Anim.Width, Editor.Anim.Height ));
+            foreach (var r in SelectionRects)
+            {
+                // Skip if this rect isn't in bounds
+                if (!r.Overlaps( canvasRect ))
+                    continue;
+
+                var minX = Mathf.Max( r.xMin, 0 );
+                var minY = Mathf.Max( r.yMin, 0 );
+                var maxX = Mathf.Min( r.xMax, Editor.Anim.Width - 1 );
+                var maxY = Mathf.Min( r.yMax, Editor.Anim.Height - 1 );
+                clippedRects.Add( new IntRect( minX, minY, maxX - minX + 1, maxY - minY + 1 ) );
+            }
+            SelectionHandler.SelectionRects = clippedRects;
+            _newSelectionRects = clippedRects;
+
+            base.Finish();
+        }
+
+
+        public override void Undo()
+        {
+            _oldPixels.CopyTo( Editor.CurrentLayerData.Pixels, 0 );
+
+            Editor.CurrentLayerData.PixelAssignments = _oldPixelAssignments;
+
+            if (_hadOldSelection)
+            {
+                SelectionHandler.IsSelectionActive = true;
+                SelectionHandler.SelectionRects = _oldSelectionRects;
+            }
+            else
+            {
+                SelectionHandler.IsSelectionActive = false;
+                SelectionHandler.SelectionRects.Clear();
+            }
+
+            Editor.CurrentLayerContentsChanged = true;
+            Editor.CurrentFrameContentsChanged = true;
+        }
+
+
+        public override void Redo()
+        {
+            _newPixels.CopyTo( Editor.CurrentLayerData.Pixels, 0 );
+
+            SelectionHandler.SelectionRects = _newSelectionRects;
+
+            Editor.CurrentLayerData.PixelAssignments = _newPixelAssignments;
+
+            Editor.CurrentLayerContentsChanged = true;
+            Editor.CurrentFrameContentsChanged = true;
+        }
+
+
+        public override void Cancel()
+        {
+            base.Cancel();
+            Editor.CommandHandler.BeginCommand( new DeselectAllPixelsCommand() );
+        }
+        public override void Interrupt()
+        {
+            Finish();
+        }
+
+        private int GetIndexForSelectionRectPixelPos( int x, int y, IntRect rect )
+        {
+            return y * rect.width + x;
+        }
+
+        private IntVector2 GetSelectionRectPixelPosForIndex( int index, IntRect rect )
+        {
+            return new IntVector2( index % rect.width, Mathf.FloorToInt( index / (float)rect.width ) );
+        }
+
+        private IntVector2 GetCanvasPixelPosForSelectionRectPixelPos( int x, int y, IntRect rect )
+        {
+            return rect.XMinYMin + new IntVector2( x, y );
+        }
+
+        private IntVector2 GetCanvasPixelPosForRectPixelPos( int x, int y, IntRect rect )
+        {
+            return rect.XMinYMin + new IntVector2( x, y );
+        }
+
+        // ------------------------------------------------------------------------
+        #region Interface Implementations
+        // ------------------------------------------------------------------------
+
+        public override string ToString()
+        {
+            return "PastePixelsCommand";
+        }
+
+        #endregion Interface Implementations
+
+        // ------------------------------------------------------------------------
+        #region Private Members
+        // ------------------------------------------------------------------------
+
+        // Original pixels
+        private readonly List<Color32[]> _pastedPixels;
+        // Relative positions of paired pixel assignments
+        private readonly Dictionary<int, int> _pixelAssignments;
+
+        // Complete list of rects to paste, generated from Mirroring settings
+        private readonly List<PasteRectData> _rectDatas = new List<PasteRectData>();
+
+        // Before doing anything
+        private readonly Color32[] _oldPixels;
+        private readonly Dictionary<int, PixelAssignmentData> _oldPixelAssignments;
+
+        // Selection from before
+        private readonly bool _hadOldSelection;
+        // Data from before a Finish()
+        private readonly List<IntRect> _oldSelectionRects;
+
+        // After Finish(), so after moving preview
+        private List<IntRect> _newSelectionRects;
+        private Color32[] _newPixels;
+        private Dictionary<int, PixelAssignmentData> _newPixelAssignments;
+
+        private IntVector2 _startPixelPos;
+        private IntVector2 _lastMousePixelPos;
+
+
+        private IntVector2 _currMoveAmount;
+
+        // Do we support pasting pixel assignments at the same time as pixel colors?
+        // If we paste without pixel assignments:
+        //      - Keep old pixel assignments
+        private readonly bool _pasteAssignments;
+
+        #endregion Private Members
+    }
+}

@@ -1,0 +1,362 @@
+using System.Collections.Generic;
+using UnityEngine;
+using System.Linq;
+using System;
+
+namespace ValbeVan
+{
+  public class MoveSelectedPixelsCommand : Command
+  {
+    /// <summary>
+    /// These are the selection rects to be used.
+    /// </summary>
+    readonly List<MoveRectData> _rectDatas = new List<MoveRectData>();
+
+    /// <summary>
+    /// These are the selection rects from the current layer when this command began.
+    /// </summary>
+    readonly List<IntRect> _oldSelectionRects;
+
+    /// <summary>
+    /// These are the selection rects from the current layer when this command ended.
+    /// </summary>
+    List<IntRect> _newSelectionRects;
+
+    /// <summary>
+    /// This is what the current layer's pixels were when this command started.
+    /// </summary>
+    readonly Color32[] _oldPixels;
+
+    /// <summary>
+    /// This is what the current layer's pixel assignments were when this command started.
+    /// </summary>
+    readonly Dictionary<int, PixelAssignmentData> _oldPixelAssignments;
+
+    /// <summary>
+    /// This is what the current layer's pixels are when this command ends.
+    /// </summary>
+    Color32[] _newPixels;
+
+    /// <summary>
+    /// This is what the current layer's pixel assignments were when this command ended.
+    /// </summary>
+    Dictionary<int, PixelAssignmentData> _newPixelAssignments;
+
+    /// <summary>
+    /// The pixel position when this command began.
+    /// </summary>
+    readonly IntVector2 _startPixelPos;
+
+    /// <summary>
+    /// The pixel position the last time the mouse moved.
+    /// </summary>
+    IntVector2 _lastMousePixelPos;
+
+    /// <summary>
+    /// The total distance the pixels have been moved.
+    /// </summary>
+    IntVector2 _currMoveAmount;
+
+    public MoveSelectedPixelsCommand(IntVector2 pixelPos)
+    {
+      _startPixelPos = pixelPos;
+      _lastMousePixelPos = new IntVector2(-1, -1);
+
+      // Copy over the current layer's pixels and pixel assignments.
+      _oldPixels = new Color32[Editor.Anim.Width*Editor.Anim.Height];
+      Editor.CurrentLayerData.Pixels.CopyTo(_oldPixels, 0);
+      _oldPixelAssignments = new Dictionary<int, PixelAssignmentData>(Editor.CurrentLayerData.PixelAssignments);
+
+      // Copy over the selection rects.
+      _oldSelectionRects = new List<IntRect>();
+      _oldSelectionRects.AddRange(Editor.SelectionHandler.SelectionRects);
+
+      CommandType = CommandType.MoveSelectedPixels;
+    }
+
+    public CanvasPanel CanvasPanel
+    {
+      get { return Editor.CanvasPanel; }
+    }
+
+    public MenuPanel MenuPanel
+    {
+      get { return Editor.Instance.MenuPanel; }
+    }
+
+    public SelectionHandler SelectionHandler
+    {
+      get { return Editor.SelectionHandler; }
+    }
+
+    public List<IntRect> SelectionRects
+    {
+      get { return Editor.SelectionHandler.SelectionRects; }
+    }
+
+    public override void Begin()
+    {
+      foreach (IntRect r in SelectionRects)
+      {
+        // First copy over the rect and drag rect.
+        _rectDatas.Add(new MoveRectData((p) => new IntVector2(p.x, p.y), r));
+
+        bool rot = Editor.MenuPanel.RotationMirroring;
+        // X, Y, and X-Y for both mirroring.
+        if (Editor.MirroringHandler.MirrorX)
+        {
+          foreach (IntRect mr in Editor.MirroringHandler.GetHorizontallyMirroredIntRect(r))
+          {
+            _rectDatas.Add(new MoveRectData((p) => rot ? new IntVector2(-p.x, -p.y) : new IntVector2(-p.x, p.y), mr));
+          }
+        }
+        if (Editor.MirroringHandler.MirrorY)
+        {
+          foreach (IntRect mr in Editor.MirroringHandler.GetVerticallyMirroredIntRect(r))
+          {
+            _rectDatas.Add(new MoveRectData((p) => rot ? new IntVector2(-p.x, -p.y) : new IntVector2(p.x, -p.y), mr));
+          }
+        }
+        if (Editor.MirroringHandler.MirrorX && Editor.MirroringHandler.MirrorY)
+        {
+          foreach (IntRect mr in Editor.MirroringHandler.GetBothMirroredIntRect(r))
+          {
+            _rectDatas.Add(new MoveRectData((p) => new IntVector2(-p.x, -p.y), mr));
+          }
+        }
+
+        // X, Y, and X-Y for diamond mirroring.
+        if (Editor.MirroringHandler.MirrorDiamondX)
+        {
+          foreach (IntRect mr in Editor.MirroringHandler.GetHorizontallyMirroredIntRectDiamond(r))
+          {
+            _rectDatas.Add(new MoveRectData((p) => rot ? new IntVector2(-p.x, -p.y) : new IntVector2(-p.y, -p.x), mr));
+          }
+        }
+        if (Editor.MirroringHandler.MirrorDiamondY)
+        {
+          foreach (IntRect mr in Editor.MirroringHandler.GetVerticallyMirroredIntRectDiamond(r))
+          {
+            _rectDatas.Add(new MoveRectData((p) => rot ? new IntVector2(-p.x, -p.y) : new IntVector2(p.y, p.x), mr));
+          }
+        }
+        if (Editor.MirroringHandler.MirrorDiamondX && Editor.MirroringHandler.MirrorDiamondY)
+        {
+          foreach (IntRect mr in Editor.MirroringHandler.GetBothMirroredIntRectDiamond(r))
+          {
+            if (rot)
+            {
+              continue;
+            }
+            _rectDatas.Add(new MoveRectData((p) => new IntVector2(-p.x, -p.y), mr));
+          }
+        }
+
+        // Rotated copies for all mirroring.
+        if (Editor.MirroringHandler.AllMirror)
+        {
+          foreach (IntRect mr in Editor.MirroringHandler.GetAllMirroredIntRect1(r))
+          {
+            if (rot)
+            {
+              continue;
+            }
+            _rectDatas.Add(new MoveRectData((p) => new IntVector2(-p.y, p.x), mr));
+          }
+          foreach (IntRect mr in Editor.MirroringHandler.GetAllMirroredIntRect2(r))
+          {
+            if (rot)
+            {
+              continue;
+            }
+            _rectDatas.Add(new MoveRectData((p) => new IntVector2(p.y, -p.x), mr));
+          }
+        }
+      }
+    }
+
+    public override void Update(float dt)
+    {
+      if (Input.GetMouseButtonUp(0))
+      {
+        // Check the last mouse pixel pos to see if it changed from where it started.
+        if (_lastMousePixelPos.Equals(_startPixelPos))
+        {
+          Cancel();
+        }
+        else
+        {
+          Finish();
+        }
+        return;
+      }
+
+      IntVector2 pixelPos = CanvasPanel.GetOutOfBoundsPixelPosForMousePos(CanvasPanel.MousePosAABB);
+      if (!pixelPos.Equals(_lastMousePixelPos))
+      {
+        _lastMousePixelPos = pixelPos;
+
+        // Calculate how much to move.
+        _currMoveAmount = new IntVector2(pixelPos.x - _startPixelPos.x, pixelPos.y - _startPixelPos.y);
+
+        // Refresh pixels.
+        Refresh();
+      }
+    }
+
+    /// <summary>
+    /// Resets the current layer's pixels and refreshes them.
+    /// </summary>
+    void Refresh()
+    {
+      // First, copy back over all the old pixels.
+      _oldPixels.CopyTo(Editor.CurrentLayerData.Pixels, 0);
+
+      // Clear the pixel assignments, and reassign the old ones.
+      Editor.CurrentLayerData.PixelAssignments.Clear();
+      foreach (KeyValuePair<int, PixelAssignmentData> kvp in _oldPixelAssignments)
+      {
+        Editor.PixelAssignmentHandler.AssignPixel(Editor.CurrentFrameNum, Editor.CurrentLayerNum, kvp.Key, kvp.Value.pixelDataIndex);
+      }
+
+      // Secondly, clear out all the selection rects.
+      foreach (MoveRectData rd in _rectDatas)
+      {
+        IntRect r = rd.rect;
+        for (int x = 0; x < r.width; x++)
+        {
+          for (int y = 0; y < r.height; y++)
+          {
+            IntVector2 agp = GetCanvasPixelPosForSelectionRectPixelPos(x, y, r);
+            if (CanvasPanel.IsPixelPosInBounds(agp))
+            {
+              int agi = CanvasPanel.GetGridIndexForPixelPos(agp);
+              Editor.CurrentLayerData.Pixels[agi] = Color.clear;
+              Editor.PixelAssignmentHandler.UnassignPixel(Editor.CurrentFrameNum, Editor.CurrentLayerNum, agi);
+            }
+          }
+        }
+      }
+
+      // Thirdly, move everything in the selection rects.
+      foreach (MoveRectData rd in _rectDatas)
+      {
+        IntRect r = rd.rect;
+        for (int x = 0; x < r.width; x++)
+        {
+          for (int y = 0; y < r.height; y++)
+          {
+            IntVector2 agp = GetCanvasPixelPosForSelectionRectPixelPos(x, y, r);
+            if (CanvasPanel.IsPixelPosInBounds(agp))
+            {
+              int agi = CanvasPanel.GetGridIndexForPixelPos(agp);
+              if (_oldPixels[agi].a > 0)
+              {
+                // Get the new grid index.
+                IntVector2 newmovedelta = rd.moveFunc(_currMoveAmount);
+                IntRect newr = new IntRect(r.xMin + newmovedelta.x, r.yMin + newmovedelta.y, r.width, r.height);
+                IntVector2 newgp = GetCanvasPixelPosForSelectionRectPixelPos(x, y, newr);
+
+                if (CanvasPanel.IsPixelPosInBounds(newgp))
+                {
+                  int newgi = CanvasPanel.GetGridIndexForPixelPos(newgp);
+                  Editor.CurrentLayerData.Pixels[newgi] = _oldPixels[agi];
+                  if (_oldPixelAssignments.ContainsKey(agi))
+                  {
+                    Editor.PixelAssignmentHandler.AssignPixel(Editor.CurrentFrameNum, Editor.CurrentLayerNum, newgi, _oldPixelAssignments[agi].pixelDataIndex);
+                  }
+                }
+              }
+            }
+          }
+        }
+      }
+
+      // Fourth and finally, go through the old rects and shift them.
+      List<IntRect> newRects = new List<IntRect>();
+      foreach (IntRect rect in _oldSelectionRects)
+      {
+        newRects.Add(rect + _currMoveAmount);
+      }
+      SelectionHandler.SelectionRects = newRects;
+
+      Editor.CurrentLayerContentsChanged = true;
+      Editor.CurrentFrameContentsChanged = true;
+    }
+
+    /// <summary>
+    /// Finishes this command, pushing it to the undo stack.
+    /// </summary>
+    public override void Finish()
+    {
+      // Save the current layer's pixels and pixel assignments.
+      _newPixels = new Color32[Editor.Anim.Width * Editor.Anim.Height];
+      for (int i = 0; i < _oldPixels.Length; i++)
+      {
+        _newPixels[i] = Editor.CurrentLayerData.Pixels[i];
+      }
+      _newPixelAssignments = new Dictionary<int, PixelAssignmentData>(Editor.CurrentLayerData.PixelAssignments);
+
+      // Save the rects to be used for undo and redo.
+      List<IntRect> rects = new List<IntRect>();
+      IntRect canvasr = new IntRect(IntVector2.Zero, new IntVector2(Editor.Anim.Width, Editor.Anim.Height));
+      foreach (IntRect rect in SelectionRects)
+      {
+        if (rect.Overlaps(canvasr))
+        {
+          int minx = Mathf.Max(rect.xMin, 0);
+          int miny = Mathf.Max(rect.yMin, 0);
+          int maxx = Mathf.Min(rect.xMax, Editor.Anim.Width - 1);
+          int maxy = Mathf.Min(rect.yMax, Editor.Anim.Height - 1);
+
+          rects.Add(new IntRect(minx, miny, maxx - minx + 1, maxy - miny + 1));
+        }
+      }
+      SelectionHandler.SelectionRects = rects;
+      _newSelectionRects = rects;
+
+      // Call the base to push this command to the stack.
+      base.Finish();
+    }
+
+    public override void Undo()
+    {
+      _oldPixels.CopyTo(Editor.CurrentLayerData.Pixels, 0);
+      SelectionHandler.SelectionRects = _oldSelectionRects;
+      Editor.CurrentLayerData.PixelAssignments = _oldPixelAssignments;
+
+      Editor.CurrentLayerContentsChanged = true;
+      Editor.CurrentFrameContentsChanged = true;
+    }
+
+    public override void Redo()
+    {
+      _newPixels.CopyTo(Editor.CurrentLayerData.Pixels, 0);
+      SelectionHandler.SelectionRects = _newSelectionRects;
+      Editor.CurrentLayerData.PixelAssignments = _newPixelAssignments;
+
+      Editor.CurrentLayerContentsChanged = true;
+      Editor.CurrentFrameContentsChanged = true;
+    }
+
+    public override void Cancel()
+    {
+      base.Cancel();
+
+      // Deselect all pixels to destroy the selection rects.
+      Editor.CommandHandler.BeginCommand(new DeselectAllPixelsCommand());
+    }
+
+    public override void Interrupt() { }
+
+    IntVector2 GetCanvasPixelPosForSelectionRectPixelPos(int x, int y, IntRect rect)
+    {
+      return rect.XMinYMin + new IntVector2(x, y);
+    }
+
+    public override string ToString()
+    {
+      return "MoveSelectedPixelsCommand";
+    }
+  }
+}

@@ -1,0 +1,64 @@
+using System;
+using UnityEngine;
+
+namespace ValbeVan
+{
+	public class FlipLayerCommand : Command
+	{
+		private readonly bool _horizontal;
+		private readonly Color32[] _oldPixels;
+		private Color32[] _newPixels; 
+
+		public FlipLayerCommand(bool horizontal)
+		{
+			_horizontal = horizontal;
+			
+			_oldPixels = new Color32[Editor.Anim.Width * Editor.Anim.Height];
+			Editor.CurrentLayerData.Pixels.CopyTo(_oldPixels, 0);
+			CommandType = CommandType.FlipLayer;
+		}
+
+		public override void Begin()
+		{
+			Flip(_horizontal);
+			Finish();
+		}
+
+		private void Flip(bool horizontal)
+		{
+			int aW = Editor.Anim.Width;
+			int aH = Editor.Anim.Height;
+			Color32[] flippedArray = new Color32[aW * aH];
+			for (int x = 0; x < aW; x++)
+			{
+				for (int y = 0; y < aH; y++)
+				{
+					int index = y*aW + x;
+					int oldIndex = horizontal ? y*aW + (aW - 1 - x) : (aH - 1 - y)*aW + x;
+					flippedArray[index] = Editor.CurrentLayerData.Pixels[oldIndex];
+				}
+			}
+
+			Editor.CurrentLayerData.Pixels = flippedArray;
+			Editor.RefreshAll = true;
+		}
+
+		public override void Undo()
+		{
+			_newPixels = Editor.CurrentLayerData.Pixels;
+			Editor.CurrentLayerData.Pixels = _oldPixels;
+			Editor.RefreshAll = true;
+		}
+
+		public override void Redo()
+		{
+			Editor.CurrentLayerData.Pixels = _newPixels;
+			Editor.RefreshAll = true;
+		}
+
+		public override string ToString()
+		{
+			return "FlipLayerCommand";
+		}
+	}
+}
