@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Newtonsoft.Json;
-using ValbeVan.APngLib;
 
 namespace ValbeVan {
     public class MirroringHandler : IHandler {

@@ -2,9 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 
-using Lannorel.Util.Math;
-using Lannorel.Util.Rect;
-using Lannorel.Util.Textures;
 
 namespace ValbeVan {
 	public class LayerPanel : Panel {

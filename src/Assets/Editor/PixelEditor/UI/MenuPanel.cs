@@ -593,7 +593,7 @@ namespace ValbeVan {
 
 		string GetLoopModeString(LoopMode loopMode) {
 			switch(loopMode) {
-				case LoopMode.Repeat 	: 	return ">>";	
+				case LoopMode.Loop 	: 	return ">>";	
 				case LoopMode.PlayOnce 	: 	return ">I";
 				case LoopMode.PingPong 	:	return "<I>";
 				default 				: 	return string.Empty;

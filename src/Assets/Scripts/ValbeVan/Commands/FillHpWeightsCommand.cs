@@ -11,7 +11,7 @@ namespace ValbeVan
         private bool _madeChanges;
 
 
-        public FillHpWeightsCommand(bool erase)
+        public FillHpWeightsCommand(bool erase = false)
         {
             _oldHpWeights = new Dictionary<int, float>(Editor.Anim.HpWeights);
             _erase = erase;

@@ -10,6 +10,17 @@ namespace ValbeVan {
         private static Editor _instance;
         public static Editor Instance { get { return _instance; } }
 
+		//HP WEIGHTS (ANIM.HPWEIGHTS STORES PERCENT / 100)//
+		public const int NEUTRAL_HP_WEIGHT_PERCENT = 100;
+		public const int ANCHOR_HP_WEIGHT_PERCENT = 0;
+		public const int EXPLOSIVE_HP_WEIGHT_PERCENT = 1;
+		public const int INVULNERABLE_HP_WEIGHT_PERCENT = 2;
+		public const int INTANGIBLE_HP_WEIGHT_PERCENT = 3;
+		public const float ANCHOR_HP_WEIGHT = ANCHOR_HP_WEIGHT_PERCENT / 100f;
+		public const float EXPLOSIVE_HP_WEIGHT = EXPLOSIVE_HP_WEIGHT_PERCENT / 100f;
+		public const float INVULNERABLE_HP_WEIGHT = INVULNERABLE_HP_WEIGHT_PERCENT / 100f;
+		public const float INTANGIBLE_HP_WEIGHT = INTANGIBLE_HP_WEIGHT_PERCENT / 100f;
+
 		public List<IHandler> Handlers = new List<IHandler>();
         public List<Panel> Panels = new List<Panel>();
 
