@@ -16,8 +16,16 @@ namespace UnityEngine
         static string _typed;
         static string _focused = string.Empty;
 
+        static float _angle;
+        static Vector2 _pivot;
+
         public static int depth { get; set; }
-        public static Matrix4x4 matrix { get; set; }
+
+        /// <summary>Only the identity is ever set: it ends a rotation.</summary>
+        public static Matrix4x4 matrix
+        {
+            set => _angle = 0f;
+        }
 
         /// <summary>The next OnGUI pass clicks the control of that name (GUI.SetNextControlName) or text.</summary>
         public static void Click(string nameOrText) => _click = nameOrText;
@@ -39,11 +47,13 @@ namespace UnityEngine
         public static void Box(Rect position, string text, GUIStyle style) => TakeName();
         public static void Label(Rect position, string text, GUIStyle style) => TakeName();
 
-        /// <summary>True while a mouse button is held over the rect (rotation ignored).</summary>
+        /// <summary>True while a mouse button is held over the rect, as drawn (turned by RotateAroundPivot).</summary>
         public static bool RepeatButton(Rect position, string text, GUIStyle style)
         {
             TakeName();
-            Vector2 mouse = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
+            Vector2 mouse = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y) - _pivot;
+            float rad = -_angle * Mathf.Deg2Rad;
+            mouse = _pivot + new Vector2(mouse.x * Mathf.Cos(rad) - mouse.y * Mathf.Sin(rad), mouse.x * Mathf.Sin(rad) + mouse.y * Mathf.Cos(rad));
             return Input.AnyMouseButton && new Rect(Offset + position.position, position.size).Contains(mouse);
         }
 
@@ -54,6 +64,12 @@ namespace UnityEngine
         {
             _focused = name ?? string.Empty;
             _typed = null;
+        }
+
+        internal static void RotateAroundPivot(float angle, Vector2 pivotPoint)
+        {
+            _angle += angle;
+            _pivot = Offset + pivotPoint;
         }
 
         static Vector2 Offset => Offsets.Count > 0 ? Offsets.Peek() : Vector2.zero;
@@ -90,7 +106,7 @@ namespace UnityEngine
         {
             Offsets.Clear();
             _nextControlName = null;
-            matrix = Matrix4x4.identity;
+            _angle = 0f;
         }
 
         internal static void EndFrame()
@@ -138,7 +154,7 @@ namespace UnityEngine
 
         public static object GetStateObject(Type t, int controlID) => Activator.CreateInstance(t);
 
-        public static void RotateAroundPivot(float angle, Vector2 pivotPoint) { }
+        public static void RotateAroundPivot(float angle, Vector2 pivotPoint) => GUI.RotateAroundPivot(angle, pivotPoint);
     }
 
     public class TextEditor

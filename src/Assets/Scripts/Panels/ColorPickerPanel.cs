@@ -160,6 +160,10 @@ namespace ValbeVan
         protected override void OnGUI()
         {
             base.OnGUI();
+            if (SelectedPickerColorIndex == -1 || SelectedHueIndex == -1)
+            {
+                return; // the eyedropper found no picker colour or hue (as DrawSelectionBoxes checks)
+            }
 
             Rect rect = GetPickerColorRectForPixelPos(GetPickerPixelPosForIndex(SelectedPickerColorIndex));
             
