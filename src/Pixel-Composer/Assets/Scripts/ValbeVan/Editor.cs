@@ -359,6 +359,8 @@ namespace ValbeVan {
 			try {
 				importedTexture.LoadImage(imageDataPng);
 				CreateBlankAnim(importedTexture.width, importedTexture.height);
+				CurrentFrameNum = 0;
+				CurrentLayerNum = 0;
 				for(int x = 0; x < importedTexture.width; x++) {
 					for(int y = 0; y < importedTexture.height; y++) {
 						int index = y * importedTexture.width + x;
