@@ -306,7 +306,7 @@ namespace ValbeVan
                 clippedRects.Add( new IntRect( minX, minY, maxX - minX + 1, maxY - minY + 1 ) );
             }
             SelectionHandler.SelectionRects = clippedRects;
-            _newSelectionRects = clippedRects;
+            _newSelectionRects = new List<IntRect>( clippedRects );
 
             base.Finish();
         }
@@ -316,12 +316,12 @@ namespace ValbeVan
         {
             _oldPixels.CopyTo( Editor.CurrentLayerData.Pixels, 0 );
 
-            Editor.CurrentLayerData.PixelAssignments = _oldPixelAssignments;
+            Editor.CurrentLayerData.PixelAssignments = new Dictionary<int, PixelAssignmentData>( _oldPixelAssignments );
 
             if (_hadOldSelection)
             {
                 SelectionHandler.IsSelectionActive = true;
-                SelectionHandler.SelectionRects = _oldSelectionRects;
+                SelectionHandler.SelectionRects = new List<IntRect>( _oldSelectionRects );
             }
             else
             {
@@ -338,9 +338,9 @@ namespace ValbeVan
         {
             _newPixels.CopyTo( Editor.CurrentLayerData.Pixels, 0 );
 
-            SelectionHandler.SelectionRects = _newSelectionRects;
+            SelectionHandler.SelectionRects = new List<IntRect>( _newSelectionRects );
 
-            Editor.CurrentLayerData.PixelAssignments = _newPixelAssignments;
+            Editor.CurrentLayerData.PixelAssignments = new Dictionary<int, PixelAssignmentData>( _newPixelAssignments );
 
             Editor.CurrentLayerContentsChanged = true;
             Editor.CurrentFrameContentsChanged = true;

@@ -63,12 +63,13 @@ namespace ValbeVan
 
         public override void Undo()
         {
-            SelectionHandler.SelectionRects = _oldSelectionRects;
+            SelectionHandler.SelectionRects = new List<IntRect>(_oldSelectionRects);
+            SelectionHandler.IsSelectionActive = SelectionHandler.SelectionRects.Count > 0;
         }
 
         public override void Redo()
         {
-            SelectionHandler.SelectionRects = _newSelectionRects;
+            SelectionHandler.SelectionRects = new List<IntRect>(_newSelectionRects);
             SelectionHandler.IsSelectionActive = SelectionHandler.SelectionRects.Count > 0;
         }
 
@@ -76,6 +77,7 @@ namespace ValbeVan
         {
 
             Undo();
+            base.Cancel();
         }
 
         public override void Interrupt()
@@ -85,7 +87,7 @@ namespace ValbeVan
 
         public override void Finish()
         {
-            _newSelectionRects = SelectionHandler.SelectionRects;
+            _newSelectionRects = new List<IntRect>(SelectionHandler.SelectionRects);
             SelectionHandler.IsSelectionActive = SelectionHandler.SelectionRects.Count > 0;
             base.Finish();
         }

@@ -106,7 +106,7 @@ namespace ValbeVan
             if (_hadOldSelection)
             {
                 SelectionHandler.IsSelectionActive = true;
-                SelectionHandler.SelectionRects = _oldSelectionRects;
+                SelectionHandler.SelectionRects = new List<IntRect>(_oldSelectionRects);
 
             }
             else
@@ -119,12 +119,12 @@ namespace ValbeVan
         public override void Redo()
         {
             SelectionHandler.IsSelectionActive = true;
-            SelectionHandler.SelectionRects = _newSelectionRects;
+            SelectionHandler.SelectionRects = new List<IntRect>(_newSelectionRects);
         }
 
         public override void Finish()
         {
-            _newSelectionRects = SelectionHandler.SelectionRects;
+            _newSelectionRects = new List<IntRect>(SelectionHandler.SelectionRects);
             base.Finish();
         }
 

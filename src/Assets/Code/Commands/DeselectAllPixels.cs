@@ -38,7 +38,7 @@ namespace ValbeVan
         public override void Undo()
         {
             SelectionHandler.IsSelectionActive = true;
-            SelectionHandler.SelectionRects = _oldSelectionRects;
+            SelectionHandler.SelectionRects = new List<IntRect>(_oldSelectionRects);
 
         }
 

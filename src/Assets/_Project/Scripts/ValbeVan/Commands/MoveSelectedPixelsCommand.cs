@@ -313,7 +313,7 @@ namespace ValbeVan
         }
       }
       SelectionHandler.SelectionRects = rects;
-      _newSelectionRects = rects;
+      _newSelectionRects = new List<IntRect>(rects);
 
       // Call the base to push this command to the stack.
       base.Finish();
@@ -322,8 +322,8 @@ namespace ValbeVan
     public override void Undo()
     {
       _oldPixels.CopyTo(Editor.CurrentLayerData.Pixels, 0);
-      SelectionHandler.SelectionRects = _oldSelectionRects;
-      Editor.CurrentLayerData.PixelAssignments = _oldPixelAssignments;
+      SelectionHandler.SelectionRects = new List<IntRect>(_oldSelectionRects);
+      Editor.CurrentLayerData.PixelAssignments = new Dictionary<int, PixelAssignmentData>(_oldPixelAssignments);
 
       Editor.CurrentLayerContentsChanged = true;
       Editor.CurrentFrameContentsChanged = true;
@@ -332,8 +332,8 @@ namespace ValbeVan
     public override void Redo()
     {
       _newPixels.CopyTo(Editor.CurrentLayerData.Pixels, 0);
-      SelectionHandler.SelectionRects = _newSelectionRects;
-      Editor.CurrentLayerData.PixelAssignments = _newPixelAssignments;
+      SelectionHandler.SelectionRects = new List<IntRect>(_newSelectionRects);
+      Editor.CurrentLayerData.PixelAssignments = new Dictionary<int, PixelAssignmentData>(_newPixelAssignments);
 
       Editor.CurrentLayerContentsChanged = true;
       Editor.CurrentFrameContentsChanged = true;
