@@ -11,7 +11,7 @@ namespace ValbeVan
 
 		public DeleteLayerCommand(int layerNum)
 		{
-			CommandType = CommandType.SetCurrentFrameNum;
+			CommandType = CommandType.DeleteLayer;
 			
 			_layerNumToRemove = layerNum;
 			_oldCurrentLayerNum = Editor.CurrentLayerNum;
@@ -24,6 +24,11 @@ namespace ValbeVan
 
 		public override void Begin()
 		{
+			if (Editor.Anim.NumLayers == 1)
+			{
+				Cancel(); // there must be at least one layer
+				return;
+			}
 			Editor.LayerPanel.RemoveLayerFromAllFrames(_layerNumToRemove);
 			Finish();
 		}

@@ -10,6 +10,7 @@ namespace ValbeVan
         ClearHpWeights,
         ClearLayerPixels,
         DeleteFrame,
+        DeleteLayer,
         DeleteSelectedAssignments,
         DeleteSelectedPixels,
         DeselectAllPixels,

@@ -208,6 +208,7 @@ namespace ValbeVan {
 				frame.Layers.Insert (layerNum, new LayerData(){ Pixels = pixels } );
 			}
 			Editor.Anim.NumLayers ++;
+			HiddenLayers = HiddenLayers.Select(hiddenLayer => hiddenLayer >= layerNum ? hiddenLayer + 1 : hiddenLayer).ToList();
 			Editor.RefreshAll = true;
 		}
 		
