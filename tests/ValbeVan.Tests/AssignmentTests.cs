@@ -114,11 +114,5 @@ namespace ValbeVan.Tests
             return Editor.HpWeightHandler.CurrentWeightPercent;
         }
 
-        private void Press(params string[] keys)
-        {
-            Run(keys.Select(k => "down " + k).ToArray());
-            Run("frame", "up " + keys.Last(), "frame");
-            Run(keys.Reverse().Skip(1).Select(k => "up " + k).Append("frame").ToArray());
-        }
     }
 }

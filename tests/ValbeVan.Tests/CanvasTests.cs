@@ -1,5 +1,3 @@
-using System;
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -7,31 +5,6 @@ namespace ValbeVan.Tests
 {
     public class CanvasTests : EditorTest
     {
-        private static readonly Color32 White = new Color32(255, 255, 255, 255);
-        private static readonly Color32 Clear = new Color32(0, 0, 0, 0);
-
-        /// <summary>Holds the keys together for a frame, then releases them.</summary>
-        private void Press(string keys)
-        {
-            string[] k = keys.Split('+');
-            Run(k.Select(x => "down " + x).Append("frame").Concat(k.Reverse().Select(x => "up " + x)).Append("frame").ToArray());
-        }
-
-        /// <summary>A brush pixel, assigned the next number in assignment mode when assign is set.</summary>
-        private void Paint(int x, int y, bool assign = false)
-        {
-            Drag("Mouse0", (x, y));
-            if (assign)
-            {
-                Press("Tab");
-                Drag("Mouse0", (x, y));
-                Press("Tab");
-            }
-        }
-
-        private void SetField(string name, string text) =>
-            Run("click " + name, "type " + text, "frame", "down Return", "frame", "up Return", "frame");
-
         /// <summary>Right-drags the canvas's bottom right corner by the given numbers of pixels (y down).</summary>
         private void DragCorner(float dx, float dy)
         {
@@ -44,28 +17,6 @@ namespace ValbeVan.Tests
         private static Color32 At(int frame, int x, int y) => Anim.Frames[frame].Layers[0].Pixels[y * Anim.Width + x];
 
         private static bool IsAssigned(int frame, int x, int y) => Anim.Frames[frame].Layers[0].PixelAssignments.ContainsKey(y * Anim.Width + x);
-
-        /// <summary>Size, current layer, and every layer's pixels and assignments.</summary>
-        private static string State() =>
-            $"{Anim.Width}x{Anim.Height} {Editor.CurrentLayerNum}" + string.Concat(Anim.Frames.SelectMany(f => f.Layers).Select(l =>
-                "|" + string.Concat(l.Pixels.Select(c => c.a > 0 ? $"{c.r:x2}{c.g:x2}{c.b:x2} " : ". ")) + " " +
-                string.Join(",", l.PixelAssignments.OrderBy(p => p.Key).Select(p => p.Key + "=" + p.Value.pixelDataIndex))));
-
-        /// <summary>Undo and redo, twice, give back the state before and after the input.</summary>
-        private void AssertUndoRedo(Action input)
-        {
-            string before = State();
-            input();
-            string after = State();
-            Assert.NotEqual(before, after);
-            for (int i = 0; i < 2; i++)
-            {
-                Press("LeftControl+Z");
-                Assert.Equal(before, State());
-                Press("LeftControl+LeftShift+Z");
-                Assert.Equal(after, State());
-            }
-        }
 
         [Fact]
         public void FlipButtonsFlipEveryFrameWithAssignments() // job 26
@@ -87,7 +38,7 @@ namespace ValbeVan.Tests
         public void CwAndCcwRotateEveryFrame() // job 27
         {
             Run("frame");
-            SetField("WIDTH", "20");
+            Field("WIDTH", "20");
             Paint(1, 0);
             Press("LeftShift+D");
             Run("click CW", "frame");
@@ -104,8 +55,8 @@ namespace ValbeVan.Tests
         {
             Run("frame");
             Paint(2, 2);
-            SetField("WIDTH", "20");
-            SetField("HEIGHT", "10");
+            Field("WIDTH", "20");
+            Field("HEIGHT", "10");
 
             Assert.Equal((20, 10), (Anim.Width, Anim.Height));
             Assert.Equal(200, Editor.CurrentLayerData.Pixels.Length);
@@ -162,7 +113,7 @@ namespace ValbeVan.Tests
         public void UndoRedoOfFlipsAndRotationsRestoreExactState()
         {
             Run("frame");
-            SetField("WIDTH", "20");
+            Field("WIDTH", "20");
             Paint(1, 0);
             Paint(4, 2, true);
             foreach (string button in new[] { "FLIP_X", "FLIP_Y", "CW", "CCW" })
@@ -178,7 +129,7 @@ namespace ValbeVan.Tests
             Paint(1, 1, true);
             Press("LeftShift+W");
             Paint(2, 2);
-            AssertUndoRedo(() => SetField("WIDTH", "20"));
+            AssertUndoRedo(() => Field("WIDTH", "20"));
             AssertUndoRedo(() => DragCorner(-1.3f, 1.3f));
             AssertUndoRedo(() => Run("click FLATTEN_LAYERS", "frame"));
         }
@@ -187,15 +138,15 @@ namespace ValbeVan.Tests
         public void WidthFieldIgnoresNonNumbersAndZeroAndSizesClampTo3To512()
         {
             Run("frame");
-            SetField("WIDTH", "abc");
-            SetField("WIDTH", "0");
+            Field("WIDTH", "abc");
+            Field("WIDTH", "0");
             Assert.Equal(16, Anim.Width);
             Assert.Empty(Editor.CommandHandler.UndoStack);
 
-            SetField("WIDTH", "1");
+            Field("WIDTH", "1");
             DragCorner(-1.3f, 0f);
             Assert.Equal(3, Anim.Width);
-            SetField("HEIGHT", "1000");
+            Field("HEIGHT", "1000");
             Assert.Equal((3, 512), (Anim.Width, Anim.Height));
         }
     }

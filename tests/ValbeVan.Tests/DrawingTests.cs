@@ -8,22 +8,12 @@ namespace ValbeVan.Tests
 {
     public class DrawingTests : EditorTest
     {
-        private static readonly Color32 White = new Color32(255, 255, 255, 255);
-        private static readonly Color32 Blue = new Color32(0, 0, 255, 255);
-        private static readonly Color32 Clear = new Color32(0, 0, 0, 0);
-
         public DrawingTests()
         {
             Run("frame");
         }
 
         private static List<Command> UndoStack => Editor.CommandHandler.UndoStack;
-
-        /// <summary>Presses the keys together for one frame, then releases them.</summary>
-        private void Press(params string[] keys)
-        {
-            Run(keys.Select(k => "down " + k).Append("frame").Concat(keys.Select(k => "up " + k)).Append("frame").ToArray());
-        }
 
         /// <summary>Drags with the modifier keys held.</summary>
         private void DragWith(string keys, string button, params (int x, int y)[] pixels)

@@ -16,6 +16,10 @@ namespace ValbeVan.Tests
     /// </summary>
     public abstract class EditorTest : IDisposable
     {
+        protected static readonly Color32 White = new Color32(255, 255, 255, 255);
+        protected static readonly Color32 Blue = new Color32(0, 0, 255, 255);
+        protected static readonly Color32 Clear = new Color32(0, 0, 0, 0);
+
         private readonly string _oldDirectory = Directory.GetCurrentDirectory();
         protected readonly string Dir = Path.Combine(Path.GetTempPath(), "valbevan-" + Guid.NewGuid().ToString("N"));
         private ScriptPlayer _player = new ScriptPlayer();
@@ -47,6 +51,17 @@ namespace ValbeVan.Tests
             Run("frame");
         }
 
+        /// <summary>Holds the keys ("LeftControl+Z", or one an argument) for a frame, then releases them last first, a frame each.</summary>
+        protected void Press(params string[] keys)
+        {
+            string[] held = keys.SelectMany(k => k.Split('+')).ToArray();
+            Run(held.Select(k => "down " + k).Append("frame").ToArray());
+            foreach (string key in held.Reverse())
+            {
+                Run("up " + key, "frame");
+            }
+        }
+
         /// <summary>Moves the mouse to a GUI position (y down).</summary>
         protected static string Gui(Vector2 pos)
         {
@@ -68,6 +83,53 @@ namespace ValbeVan.Tests
                 Run(On(x, y), "frame");
             }
             Run("up " + button, "frame");
+        }
+
+        /// <summary>A brush click on the pixel, assigned the next number in assignment mode when assign is set.</summary>
+        protected void Paint(int x, int y, bool assign = false)
+        {
+            Drag("Mouse0", (x, y));
+            if (assign)
+            {
+                Press("Tab");
+                Drag("Mouse0", (x, y));
+                Press("Tab");
+            }
+        }
+
+        /// <summary>Types the text into a menu text field and confirms it with Return.</summary>
+        protected void Field(string name, string text)
+        {
+            Run("click " + name, "frame", "type " + text, "frame", "down Return", "frame", "up Return", "frame");
+        }
+
+        /// <summary>The animation (size, frames, every layer's pixels and assignments), current frame and layer,
+        /// hidden layers and selection.</summary>
+        protected static string State()
+        {
+            SelectionHandler selection = Editor.SelectionHandler;
+            return $"{Anim.Width}x{Anim.Height} {Anim.NumFrames}x{Anim.NumLayers} at {Editor.CurrentFrameNum}/{Editor.CurrentLayerNum}"
+                   + " hidden " + string.Join(",", Editor.LayerPanel.HiddenLayers.OrderBy(l => l))
+                   + " selection " + selection.IsSelectionActive + string.Concat(selection.SelectionRects.Select(r => $" {r.xMin},{r.yMin},{r.width},{r.height}"))
+                   + string.Concat(Anim.Frames.Select(f => "\nframe " + f.Time + string.Concat(f.Layers.Select(l => "\n"
+                       + string.Concat(l.Pixels.Select(c => c.a > 0 ? $"{c.r:x2}{c.g:x2}{c.b:x2}{c.a:x2} " : ". "))
+                       + string.Join(",", l.PixelAssignments.OrderBy(p => p.Key).Select(p => p.Key + "=" + p.Value.pixelDataIndex))))));
+        }
+
+        /// <summary>Undo and redo, twice, give back the state before and after the input.</summary>
+        protected void AssertUndoRedo(Action input)
+        {
+            string before = State();
+            input();
+            string after = State();
+            Assert.NotEqual(before, after);
+            for (int i = 0; i < 2; i++)
+            {
+                Press("LeftControl+Z");
+                Assert.Equal(before, State());
+                Press("LeftControl+LeftShift+Z");
+                Assert.Equal(after, State());
+            }
         }
 
         protected static Color32 Pixel(int x, int y)

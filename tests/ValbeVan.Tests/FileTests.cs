@@ -9,28 +9,10 @@ namespace ValbeVan.Tests
 {
     public class FileTests : EditorTest
     {
-        private static readonly Color32 White = new Color32(255, 255, 255, 255);
-        private static readonly Color32 Blue = new Color32(0, 0, 255, 255);
-
-        /// <summary>Presses the keys in one frame, then releases them last first, a frame each.</summary>
-        private void Press(params string[] keys)
-        {
-            Run(keys.Select(k => "down " + k).Append("frame").ToArray());
-            foreach (string key in keys.Reverse())
-            {
-                Run("up " + key, "frame");
-            }
-        }
-
         /// <summary>Clicks a menu button and answers its file window.</summary>
         private void Menu(string button, string path)
         {
             Run("click " + button, "frame", "file " + path, "frame");
-        }
-
-        private void Field(string name, string text)
-        {
-            Run("click " + name, "frame", "type " + text, "frame", "down Return", "frame", "up Return", "frame");
         }
 
         /// <summary>Clicks each pixel with the current tool.</summary>

@@ -1,6 +1,3 @@
-using System;
-using System.Linq;
-using System.Text.Json;
 using UnityEngine;
 using Xunit;
 
@@ -8,9 +5,6 @@ namespace ValbeVan.Tests
 {
     public class FrameLayerTests : EditorTest
     {
-        private static readonly Color32 White = new Color32(255, 255, 255, 255);
-        private static readonly Color32 Blue = new Color32(0, 0, 255, 255);
-
         [Fact] // job 31
         public void FrameKeysAddDuplicateDeleteAndStep()
         {
@@ -57,7 +51,7 @@ namespace ValbeVan.Tests
         {
             Run("frame");
             Press("LeftShift", "Space");
-            Run("click CURRENT_FRAME_TIME", "frame", "type 0.5", "frame", "down Return", "frame", "up Return", "frame");
+            Field("CURRENT_FRAME_TIME", "0.5");
             Assert.Equal(0.1f, Anim.Frames[0].Time);
             Assert.Equal(0.5f, Anim.Frames[1].Time);
         }
@@ -209,27 +203,6 @@ namespace ValbeVan.Tests
             Drag("Mouse0", (3, 4));
         }
 
-        private void AssertUndoRedo(Action act)
-        {
-            string before = State();
-            act();
-            string after = State();
-            Assert.NotEqual(before, after);
-            Press("LeftControl", "Z");
-            Assert.Equal(before, State());
-            Press("LeftControl", "LeftShift", "Z");
-            Assert.Equal(after, State());
-        }
-
-        private static string State()
-        {
-            return JsonSerializer.Serialize(new
-            {
-                Anim.Frames, Anim.NumFrames, Anim.NumLayers, Editor.CurrentFrameNum, Editor.CurrentLayerNum,
-                Hidden = Editor.LayerPanel.HiddenLayers.OrderBy(l => l).ToList(),
-            }, new JsonSerializerOptions { IncludeFields = true });
-        }
-
         private static Color32 Flattened(int x, int y)
         {
             return Editor.FramePanel.GetFlattenedPixels(Editor.CurrentFrameNum)[y * Anim.Width + x];
@@ -253,12 +226,5 @@ namespace ValbeVan.Tests
             if (modifier != null) Run("up " + modifier, "frame");
         }
 
-        /// <summary>Presses the keys together (modifiers first) and releases the last one before the others.</summary>
-        private void Press(params string[] keys)
-        {
-            Run(keys.Select(k => "down " + k).ToArray());
-            Run("frame", "up " + keys.Last(), "frame");
-            Run(keys.Reverse().Skip(1).Select(k => "up " + k).Append("frame").ToArray());
-        }
     }
 }

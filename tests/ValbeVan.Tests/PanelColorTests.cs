@@ -74,28 +74,28 @@ namespace ValbeVan.Tests
         }
 
         [Fact]
-        public void UndoAndRedoOfColorPickerCommandsRestoreTheExactState()
+        public void UndoAndRedoOfColorPickerCommandsRestoreTheExactPickerState()
         {
             Run("frame");
-            string before = State();
+            string before = PickerState();
             Click(PickerPos(10, 20));
-            string picked = State();
+            string picked = PickerState();
             Click(HuePos(10));
-            string after = State();
+            string after = PickerState();
             Assert.NotEqual(picked, after);
             foreach (string expected in new[] { picked, before })
             {
                 Run("down LeftControl", "down Z", "frame", "up Z", "up LeftControl", "frame");
-                Assert.Equal(expected, State());
+                Assert.Equal(expected, PickerState());
             }
             foreach (string expected in new[] { picked, after })
             {
                 Run("down LeftControl", "down LeftShift", "down Z", "frame", "up Z", "up LeftShift", "up LeftControl", "frame");
-                Assert.Equal(expected, State());
+                Assert.Equal(expected, PickerState());
             }
         }
 
-        private static string State()
+        private static string PickerState()
         {
             return JsonSerializer.Serialize(new
             {

@@ -6,56 +6,12 @@ namespace ValbeVan.Tests
 {
     public class SelectionTests : EditorTest
     {
-        private static readonly Color32 White = new Color32(255, 255, 255, 255);
-        private static readonly Color32 Clear = new Color32(0, 0, 0, 0);
-
         private static SelectionHandler Selection => Editor.SelectionHandler;
-
-        /// <summary>Holds the keys together for a frame, then releases them; extra lines run after.</summary>
-        private void Press(string keys, params string[] after)
-        {
-            string[] k = keys.Split('+');
-            Run(k.Select(x => "down " + x).Append("frame").Concat(k.Reverse().Select(x => "up " + x)).Append("frame").Concat(after).ToArray());
-        }
 
         private void Select(int x0, int y0, int x1, int y1) => Drag("Mouse1", (x0, y0), (x1, y1));
 
-        /// <summary>A brush pixel at (x, y), assigned the next number in assignment mode when assign is set.</summary>
-        private void Paint(int x, int y, bool assign = false)
-        {
-            Drag("Mouse0", (x, y));
-            if (assign)
-            {
-                Press("Tab");
-                Drag("Mouse0", (x, y));
-                Press("Tab");
-            }
-        }
-
         private static int Assigned(int x, int y) =>
             Editor.CurrentLayerData.PixelAssignments.TryGetValue(y * Anim.Width + x, out PixelAssignmentData d) ? d.pixelDataIndex : -1;
-
-        /// <summary>Pixels, assignments and selection of the current layer.</summary>
-        private static string State() =>
-            string.Concat(Editor.CurrentLayerData.Pixels.Select(c => c.a > 0 ? $"{c.r:x2}{c.g:x2}{c.b:x2} " : ". ")) + "|" +
-            string.Join(",", Editor.CurrentLayerData.PixelAssignments.OrderBy(p => p.Key).Select(p => p.Key + "=" + p.Value.pixelDataIndex)) + "|" +
-            Selection.IsSelectionActive + string.Concat(Selection.SelectionRects.Select(r => $" {r.xMin},{r.yMin},{r.width},{r.height}"));
-
-        /// <summary>Undo and redo, twice, give back the state before and after the input.</summary>
-        private void AssertUndoRedo(System.Action input)
-        {
-            string before = State();
-            input();
-            string after = State();
-            Assert.NotEqual(before, after);
-            for (int i = 0; i < 2; i++)
-            {
-                Press("LeftControl+Z");
-                Assert.Equal(before, State());
-                Press("LeftControl+LeftShift+Z");
-                Assert.Equal(after, State());
-            }
-        }
 
         [Fact]
         public void RightDragSelectsRectAndShiftAddsOne() // job 14
@@ -157,7 +113,8 @@ namespace ValbeVan.Tests
             Run("frame");
             Paint(5, 5);
             Select(5, 5, 6, 6);
-            Press("RightArrow", "frame 10");
+            Press("RightArrow");
+            Run("frame 10");
             Assert.Equal(new[] { new IntRect(6, 6, 2, 2) }, Selection.SelectionRects);
             Assert.Equal(White, Pixel(6, 6));
 
@@ -165,8 +122,10 @@ namespace ValbeVan.Tests
             Assert.Equal(new[] { new IntRect(6, 7, 2, 2) }, Selection.SelectionRects);
 
             Run("down LeftShift");
-            Press("LeftArrow", "frame 10");
-            Press("LeftArrow", "frame 10");
+            Press("LeftArrow");
+            Run("frame 10");
+            Press("LeftArrow");
+            Run("frame 10");
             Assert.Equal(CommandType.NudgeSelectedPixels, Editor.CommandHandler.CurrentCommandType);
             Run("up LeftShift", "frame");
             Assert.Equal(CommandType.None, Editor.CommandHandler.CurrentCommandType);
@@ -276,7 +235,11 @@ namespace ValbeVan.Tests
             Paint(4, 2);
             Select(2, 2, 4, 4);
             AssertUndoRedo(() => Drag("Mouse0", (3, 3), (6, 6)));
-            AssertUndoRedo(() => Press("DownArrow", "frame 10"));
+            AssertUndoRedo(() =>
+            {
+                Press("DownArrow");
+                Run("frame 10");
+            });
         }
 
         [Fact]
@@ -349,7 +312,8 @@ namespace ValbeVan.Tests
             string moved = State();
             Press("LeftControl+Z");
             Press("LeftControl+LeftShift+Z");
-            Press("RightArrow", "frame 10");
+            Press("RightArrow");
+            Run("frame 10");
             Assert.Equal(White, Pixel(6, 6));
             Assert.Equal(0, Assigned(6, 6));
             string nudged = State();

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -7,17 +6,9 @@ namespace ValbeVan.Tests
 {
     public class StartTests : EditorTest
     {
-        private static readonly Color32 White = new Color32(255, 255, 255, 255);
-
         public StartTests()
         {
             Run("frame");
-        }
-
-        /// <summary>Presses the keys together for one frame, then releases them.</summary>
-        private void Press(params string[] keys)
-        {
-            Run(keys.Select(k => "down " + k).Append("frame").Concat(keys.Select(k => "up " + k)).Append("frame").ToArray());
         }
 
         private static void AssertBlank(int size)
