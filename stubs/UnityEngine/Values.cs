@@ -119,7 +119,7 @@ namespace UnityEngine
         static byte ToByte(float f) => (byte)Mathf.Round(Mathf.Clamp01(f) * 255f);
     }
 
-    /// <summary>Only identity: the stand-in ignores GUI rotation.</summary>
+    /// <summary>Only the identity, which GUI.matrix takes to end a RotateAroundPivot.</summary>
     public struct Matrix4x4
     {
         public static Matrix4x4 identity => new Matrix4x4();
