@@ -91,6 +91,23 @@ namespace ValbeVan.Tests
         }
 
         [Fact]
+        public void FltLeavesNoLayerHiddenAndUndoHidesThemAgain()
+        {
+            Run("frame");
+            Paint(2, 2);
+            Press("LeftShift+W");
+            Paint(3, 3);
+            Press("LeftShift+W");
+            Run(Gui(Editor.LayerPanel.WindowRect.position + Editor.LayerPanel.GetPageLayerRect(0).center), "down Mouse1", "frame", "up Mouse1", "frame");
+            AssertUndoRedo(() => Run("click FLATTEN_LAYERS", "frame"));
+
+            Assert.Empty(Editor.LayerPanel.HiddenLayers);
+            Paint(4, 4);
+            Assert.Equal(White, Pixel(4, 4));
+            Assert.Equal(0, Pixel(2, 2).a);
+        }
+
+        [Fact]
         public void GridBackgroundAndDiamondViewToggle() // job 30
         {
             Run("frame");

@@ -54,6 +54,7 @@ namespace ValbeVan
 			}
 
 			Editor.Anim.NumLayers = 1;
+			Editor.LayerPanel.HiddenLayers.Clear();
 			
 			Editor.LayerPanel.SetCurrentLayerNum(0);
 			
@@ -70,6 +71,10 @@ namespace ValbeVan
 			}
 
 			Editor.Anim.NumLayers = _oldLayers[0].Count;
+			for (int i = 0; i < _wasHidden.Count; i++)
+			{
+				Editor.LayerPanel.SetLayerHidden(i, _wasHidden[i]);
+			}
 			
 			Editor.LayerPanel.SetCurrentLayerNum(_oldCurrentLayerNum);
 			
@@ -83,6 +88,7 @@ namespace ValbeVan
 				Editor.Anim.Frames[i].Layers = new List<LayerData>() { _newLayers[i] };
 			}
 			Editor.Anim.NumLayers = 1;
+			Editor.LayerPanel.HiddenLayers.Clear();
 			
 			Editor.LayerPanel.SetCurrentLayerNum(0);
 			
