@@ -80,6 +80,20 @@ namespace ValbeVan.Tests
         }
 
         [Fact]
+        public void PlaybackShowsEachFrameForItsOwnTime()
+        {
+            Run("frame");
+            Press("LeftShift", "Space");
+            Field("CURRENT_FRAME_TIME", "0.5");
+            Press("A");
+            Press("Space");
+            Run("frame 3 0.05");
+            Assert.Equal(1, Editor.CurrentFrameNum);
+            Run("frame 10 0.05");
+            Assert.Equal(0, Editor.CurrentFrameNum);
+        }
+
+        [Fact]
         public void SpaceHeldLongerThanATapDoesNotPlay()
         {
             Run("frame");

@@ -35,6 +35,7 @@ namespace ValbeVan
             Timer += dt;
             if (Timer >= Editor.CurrentFrameData.Time)
             {
+                Timer -= Editor.CurrentFrameData.Time; // don't set to 0 because not perfectly accurate
                 if (Editor.Anim.Settings.LoopMode == LoopMode.Loop)
                 {
                     GoToNextFrame();
@@ -77,8 +78,6 @@ namespace ValbeVan
                         }
                     }
                 }
-
-                Timer -= Editor.CurrentFrameData.Time; // don't set to 0 because not perfectly accurate
             }
         }
 
