@@ -259,6 +259,24 @@ namespace ValbeVan.Tests
         }
 
         [Fact]
+        public void LodAndImpLeaveNoSelectionOfTheOldAnimation()
+        {
+            Run("frame");
+            Field("WIDTH", "5");
+            Menu("EXPORT_ANIM", "small.json");
+            Run("click EXPORT_SPRITESHEET", "frame", "click CLEAR", "frame");
+            foreach (string button in new[] { "IMPORT_ANIM", "IMPORT_PNG" })
+            {
+                Press("LeftControl", "A");
+                Menu(button, button == "IMPORT_ANIM" ? "small.json" : "NAME.png");
+                Assert.False(Editor.SelectionHandler.IsSelectionActive, button);
+                Assert.Empty(Editor.SelectionHandler.SelectionRects);
+            }
+            Press("F");
+            Assert.All(Editor.CurrentLayerData.Pixels, p => Assert.Equal(0, p.a));
+        }
+
+        [Fact]
         public void LodOfFileThatIsNotJsonLeavesAnimationAsItWas()
         {
             Run("frame");

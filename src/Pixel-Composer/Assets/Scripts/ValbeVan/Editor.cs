@@ -359,6 +359,7 @@ namespace ValbeVan {
 			try {
 				importedTexture.LoadImage(imageDataPng);
 				CreateBlankAnim(importedTexture.width, importedTexture.height);
+				SelectionHandler.StartInit();
 				CurrentFrameNum = 0;
 				CurrentLayerNum = 0;
 				for(int x = 0; x < importedTexture.width; x++) {

@@ -20,6 +20,8 @@ namespace ValbeVan {
         }
 
         public void StartInit() {
+            IsSelectionActive = false;
+            SelectionRects = new List<IntRect>();
         }
 
         public void FinishInit() {
