@@ -131,6 +131,23 @@ namespace ValbeVan.Tests
             Assert.Equal(ToolMode.Eraser, Editor.MenuPanel.CurrentToolMode);
         }
 
+        [Fact]
+        public void EyedropperKeepsThePickerHue()
+        {
+            ClickPicker(10, 21);
+            Color32 cell = Anim.Settings.CurrentColor;
+            Drag("Mouse0", (4, 4));
+            Press("X");
+            Drag("Mouse0", (3, 3));
+            Drag("Mouse1", (4, 4));
+            Assert.Equal(0, Editor.ColorPickerPanel.SelectedHueIndex);
+
+            Drag("Mouse1", (3, 3));
+            Assert.Equal(0, Editor.ColorPickerPanel.SelectedHueIndex);
+            ClickPicker(10, 21);
+            Assert.Equal(cell, Anim.Settings.CurrentColor);
+        }
+
         [Fact] // job 12
         public void SpaceDMirrorsTheBrushAcrossXAndTwoKeysToggleADiagonal()
         {

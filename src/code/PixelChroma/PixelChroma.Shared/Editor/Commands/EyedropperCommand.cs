@@ -98,6 +98,10 @@ namespace ValbeVan
                     }
                 }
             }
+            if (_newHueIndex == -1)
+            {
+                _newHueIndex = _oldHueIndex;
+            }
             ColorPickerPanel.SetSelectedHueIndex(_newHueIndex);
             ColorPickerPanel.SetSelectedPickerIndex(_newPickerIndex);
             Editor.Anim.Settings.CurrentColor = _newColor;
