@@ -33,6 +33,16 @@ namespace ValbeVan.Tests
             Assert.Empty(Editor.CurrentLayerData.PixelAssignments);
         }
 
+        [Fact]
+        public void AltRightDragAssignsARectangle()
+        {
+            PaintRowAndEnter("Tab");
+            Run("down LeftAlt");
+            Drag("Mouse1", (2, 5), (5, 5));
+            Run("up LeftAlt", "frame");
+            Assert.Equal(new[] { 0, 1, 2, -1 }, Row());
+        }
+
         [Fact] // job 39
         public void MiddleClickShowsSelectedNumbersAndCopiesTheirRanges()
         {

@@ -217,7 +217,7 @@ namespace ValbeVan
           {
             Editor.CommandHandler.BeginCommand(new DrawRectCommand(color, true));
           }
-          else if (HotkeyManager.DeselectModifier)
+          else if (HotkeyManager.DeselectModifier && !pixelAssignmentMode)
           {
             Editor.CommandHandler.BeginCommand(new DeselectPixelsCommand());
           }
