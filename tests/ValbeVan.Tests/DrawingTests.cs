@@ -111,6 +111,7 @@ namespace ValbeVan.Tests
             DragWith("LeftShift LeftControl LeftAlt", "Mouse1", (11, 11), (13, 11));
             Assert.Equal(new[] { White, White, White }, new[] { Pixel(13, 11), Pixel(11, 11), Pixel(12, 12) });
             Assert.Equal(Clear, Pixel(14, 11));
+            Assert.Empty(System.IO.Directory.GetFiles(".", "*.png")); // a filled circle writes no frame PNG
         }
 
         [Fact] // job 11

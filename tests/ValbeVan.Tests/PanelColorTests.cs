@@ -41,6 +41,16 @@ namespace ValbeVan.Tests
             Assert.Equal(4, Editor.LayerPanel.NumLayersPerPage);
         }
 
+        [Fact]
+        public void MinusWheelOverTheCanvasZoomsWithoutChangingColorA()
+        {
+            Run("frame");
+            Run(Gui(Editor.CanvasPanel.WindowRect.center), "down Minus", "scroll 1", "frame", "up Minus", "frame");
+            Assert.Equal(1000f, Editor.CanvasPanel.Scale);
+            Assert.Equal(White, Anim.Settings.CurrentColor);
+            Assert.Empty(Editor.CommandHandler.UndoStack);
+        }
+
         [Fact] // job 36
         public void PickerClickHueClickAndWheelSetColorA()
         {

@@ -52,7 +52,7 @@ public class HotkeyManager : MonoBehaviour {
     public static bool TogglePlayAnimation { get { return (!SHIFT && Input.GetKey(KeyCode.Space)); } }
     public static bool TogglePlayAnimationUp { get { return (!SHIFT && Input.GetKeyUp(KeyCode.Space)); } }
 
-    public static bool FramePanelExportFrameClick { get { return CTRL_CMD && ALT; } }
+    public static bool FramePanelExportFrameClick { get { return CTRL_CMD && ALT && !SHIFT; } }
     public static bool FramePanelDeleteFrameClick { get { return CTRL_CMD && !ALT; } }
     public static bool FramePanelDuplicateFrameForwards { get { return (!CTRL_CMD && !SPACE && SHIFT && Input.GetKeyDown(KeyCode.D)); } }
     public static bool FramePanelDuplicateFrameBackwards { get { return (!CTRL_CMD && !SPACE && SHIFT && Input.GetKeyDown(KeyCode.A)); } }
@@ -69,7 +69,7 @@ public class HotkeyManager : MonoBehaviour {
     public static bool LayerPanelDownLayer { get { return !CTRL_CMD && !SHIFT && !SPACE && Input.GetKeyDown(KeyCode.S); } }
     public static bool LayerPanelUpLayer { get { return !CTRL_CMD && !SHIFT && !SPACE && Input.GetKeyDown(KeyCode.W); } }
 
-    public static bool ColorPickerScrollAdjustPickerColor { get { return !ALT; } }
+    public static bool ColorPickerScrollAdjustPickerColor { get { return !PanelZoom; } }
 
     public static bool CanvasPanelClearPixels { get { return !CTRL_CMD && !SHIFT && !ALT && (Input.GetKeyDown(KeyCode.Backspace) || Input.GetKeyDown(KeyCode.Delete)); } }
 
