@@ -103,7 +103,7 @@ namespace ValbeVan.Tests
             Assert.Equal(new[] { 10, 5, 3, 2, 1, 0 }, down);
         }
 
-        /// <summary>Paints (2..4, 5) with colour A, leaves (5, 5) clear, enters a mode with its key (mouse on the canvas).</summary>
+        /// <summary>Paints (2..4, 5) with color A, leaves (5, 5) clear, enters a mode with its key (mouse on the canvas).</summary>
         private void PaintRowAndEnter(string modeKey)
         {
             Run("frame");

@@ -68,7 +68,7 @@ namespace ValbeVan.Tests
             return string.Format(CultureInfo.InvariantCulture, "mouse {0} {1}", pos.x, Screen.height - pos.y);
         }
 
-        /// <summary>Moves the mouse to the centre of a canvas pixel.</summary>
+        /// <summary>Moves the mouse to the center of a canvas pixel.</summary>
         protected static string On(int x, int y)
         {
             return Gui(Editor.CanvasPanel.GetGUIPosForPixelPos(new IntVector2(x, y)));

@@ -129,7 +129,7 @@ namespace ValbeVan.Tests
             return Picker.WindowRect.position + Picker.GetHueRectForIndex(i).center;
         }
 
-        /// <summary>The colour a swatch of the swatch panel shows.</summary>
+        /// <summary>The color a swatch of the swatch panel shows.</summary>
         private static Color Swatch(string field)
         {
             object style = typeof(SwatchPanel).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Editor.SwatchPanel);

@@ -66,6 +66,8 @@ namespace ValbeVan.Tests
                 Assert.Equal(ToolMode.Brush, Editor.MenuPanel.CurrentToolMode);
                 Assert.False(Editor.MirroringHandler.MirrorX);
             }
+            Drag("Mouse0", (3, 3));
+            Assert.Equal(White, Pixel(3, 3));
         }
 
         [Fact] // job 4

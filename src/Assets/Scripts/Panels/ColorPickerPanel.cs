@@ -162,7 +162,7 @@ namespace ValbeVan
             base.OnGUI();
             if (SelectedPickerColorIndex == -1 || SelectedHueIndex == -1)
             {
-                return; // the eyedropper found no picker colour or hue (as DrawSelectionBoxes checks)
+                return; // the eyedropper found no picker color or hue (as DrawSelectionBoxes checks)
             }
 
             Rect rect = GetPickerColorRectForPixelPos(GetPickerPixelPosForIndex(SelectedPickerColorIndex));

@@ -30,7 +30,7 @@ namespace ValbeVan
         public float ZoomSpeed { get; set; }
         public float BorderSize { get; set; }
         /// <summary>
-        /// While the view is rotated, turning a screen point by Degrees about the window's centre brings it into the
+        /// While the view is rotated, turning a screen point by Degrees about the window's center brings it into the
         /// unrotated window; the window is drawn turned by -Degrees (the canvas's -45 draws it turned by 45, as its
         /// thumbnails are).
         /// </summary>

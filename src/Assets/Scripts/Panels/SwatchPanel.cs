@@ -50,7 +50,7 @@ namespace ValbeVan
         }
 
         /// <summary>
-        /// Repaints swatch A after colour A was set.
+        /// Repaints swatch A after color A was set.
         /// </summary>
         public void SetColorA(Color32 color)
         {
@@ -82,6 +82,8 @@ namespace ValbeVan
             settings.PanelLayoutData.SwatchPosX = 0;
             settings.PanelLayoutData.SwatchPosY = Screen.height; // Bottom left
             settings.PanelLayoutData.SwatchScale = 120;
+            settings.CurrentColor = new Color32(255, 255, 255, 255);
+            settings.AltColor = new Color32(0, 0, 255, 255);
         }
 
         public override void Refresh()

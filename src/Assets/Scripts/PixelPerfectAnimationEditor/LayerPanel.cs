@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 
-
 namespace ValbeVan {
 	public class LayerPanel : Panel {
 	

@@ -28,7 +28,7 @@ namespace ValbeVan
                 return;
             }
             ColorPickerPanel.SetSelectedHueIndex(_newHueIndex);
-            // Colour A follows the picker colour at the selected index, if one is selected (the eyedropper can leave none).
+            // Color A follows the picker color at the selected index, if one is selected (the eyedropper can leave none).
             _newColor = ColorPickerPanel.SelectedPickerColorIndex == -1
                         ? _oldColor
                         : ColorPickerPanel.PickerColors[ColorPickerPanel.SelectedPickerColorIndex];
