@@ -210,7 +210,9 @@ namespace ValbeVan
 
         protected virtual void OnGUI()
         {
-            if (_isDragPending)
+            // Settled in the Repaint event, the one in which the content's RepeatButton answers.
+            bool isSettlingDrag = _isDragPending && Event.current.type == EventType.Repaint;
+            if (isSettlingDrag)
             {
                 IsBeingDragged = true;
             }
@@ -224,7 +226,7 @@ namespace ValbeVan
             {
                 GUI.matrix = Matrix4x4.identity;
             }
-            if (_isDragPending)
+            if (isSettlingDrag)
             {
                 _isDragPending = false;
                 if (IsBeingDragged)
