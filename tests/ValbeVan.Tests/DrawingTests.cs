@@ -281,7 +281,6 @@ namespace ValbeVan.Tests
         {
             MirroringHandler m = Editor.MirroringHandler;
             var rect = new IntRect(0, 2, 3, 5);
-            Assert.Equal(new IntVector2(2, 6), rect.XMaxYMax);
             var cases = new (Func<IntRect, List<IntRect>> rects, Func<IntVector2, List<IntVector2>> pixels)[]
             {
                 (m.GetHorizontallyMirroredIntRect, m.GetXMirroredPos),

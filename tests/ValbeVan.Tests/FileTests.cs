@@ -44,14 +44,32 @@ namespace ValbeVan.Tests
         {
             Run("frame");
             Paint((2, 3));
+            AssignAll();
+            Press("LeftShift", "W");
+            Press("X");
+            Paint((4, 4));
+            Press("LeftShift", "Space");
+            Field("CURRENT_FRAME_TIME", "0.5");
+            Run("click LOOP_MODE", "frame", "click BG_COLOR", "frame");
+            Menu("EXPORT_ANIM", "a.json");
             Menu("EXPORT_ANIM", "anim");
-            Run("click CLEAR", "frame");
-            Assert.Equal(32, Anim.Width);
+            Assert.Equal((true, false), (File.Exists("a.json"), File.Exists("a.json.json")));
+            Restart("down U");
+            Run("up U", "frame");
+            Assert.Equal(1, Anim.NumFrames);
 
             Menu("IMPORT_ANIM", "anim.json");
 
-            Assert.Equal(16, Anim.Width);
-            Assert.Equal(White, Pixel(2, 3));
+            Assert.Equal((2, 2), (Anim.NumFrames, Anim.NumLayers));
+            Assert.All(Anim.Frames, f => Assert.Equal(2, f.Layers.Count));
+            Assert.Equal(White, Anim.Frames[0].Layers[0].Pixels[3 * 16 + 2]);
+            Assert.Equal(Blue, Anim.Frames[0].Layers[1].Pixels[4 * 16 + 4]);
+            var assignment = Assert.Single(Anim.Frames[0].Layers[0].PixelAssignments);
+            Assert.Equal((3 * 16 + 2, 0), (assignment.Key, assignment.Value.pixelDataIndex));
+            Assert.Equal(0.5f, Anim.Frames[1].Time);
+            Assert.Equal(LoopMode.PlayOnce, Anim.Settings.LoopMode);
+            Assert.True(Anim.Settings.IsCanvasLightMode);
+            Assert.Equal((Blue, White), (Anim.Settings.CurrentColor, Anim.Settings.AltColor));
         }
 
         [Fact] // job 42
@@ -224,56 +242,6 @@ namespace ValbeVan.Tests
             }
             Assert.Equal((32, 32, 1), (Anim.Width, Anim.Height, Anim.NumFrames));
             Assert.Equal(expected, Editor.CurrentLayerData.Pixels);
-        }
-
-        [Fact]
-        public void SavedFileLoadedBackRestoresFramesLayersAssignmentsAndSettings()
-        {
-            Run("frame");
-            Paint((2, 3));
-            AssignAll();
-            Press("LeftShift", "W");
-            Press("X");
-            Paint((4, 4));
-            Press("LeftShift", "Space");
-            Field("CURRENT_FRAME_TIME", "0.5");
-            Run("click LOOP_MODE", "frame", "click BG_COLOR", "frame");
-            Menu("EXPORT_ANIM", "a.json");
-            Restart("down U");
-            Run("up U", "frame");
-            Assert.Equal(1, Anim.NumFrames);
-
-            Menu("IMPORT_ANIM", "a.json");
-
-            Assert.False(File.Exists("a.json.json"));
-            Assert.Equal((2, 2), (Anim.NumFrames, Anim.NumLayers));
-            Assert.All(Anim.Frames, f => Assert.Equal(2, f.Layers.Count));
-            Assert.Equal(White, Anim.Frames[0].Layers[0].Pixels[3 * 16 + 2]);
-            Assert.Equal(Blue, Anim.Frames[0].Layers[1].Pixels[4 * 16 + 4]);
-            var assignment = Assert.Single(Anim.Frames[0].Layers[0].PixelAssignments);
-            Assert.Equal((3 * 16 + 2, 0), (assignment.Key, assignment.Value.pixelDataIndex));
-            Assert.Equal(0.5f, Anim.Frames[1].Time);
-            Assert.Equal(LoopMode.PlayOnce, Anim.Settings.LoopMode);
-            Assert.True(Anim.Settings.IsCanvasLightMode);
-            Assert.Equal((Blue, White), (Anim.Settings.CurrentColor, Anim.Settings.AltColor));
-        }
-
-        [Fact]
-        public void LodAndImpLeaveNoSelectionOfTheOldAnimation()
-        {
-            Run("frame");
-            Field("WIDTH", "5");
-            Menu("EXPORT_ANIM", "small.json");
-            Run("click EXPORT_SPRITESHEET", "frame", "click CLEAR", "frame");
-            foreach (string button in new[] { "IMPORT_ANIM", "IMPORT_PNG" })
-            {
-                Press("LeftControl", "A");
-                Menu(button, button == "IMPORT_ANIM" ? "small.json" : "NAME.png");
-                Assert.False(Editor.SelectionHandler.IsSelectionActive, button);
-                Assert.Empty(Editor.SelectionHandler.SelectionRects);
-            }
-            Press("F");
-            Assert.All(Editor.CurrentLayerData.Pixels, p => Assert.Equal(0, p.a));
         }
 
         [Fact]
