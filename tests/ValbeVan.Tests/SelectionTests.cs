@@ -327,5 +327,23 @@ namespace ValbeVan.Tests
             Press("LeftControl+LeftShift+Z");
             Assert.Equal(nudged, State());
         }
+
+        [Fact]
+        public void EscDuringMoveOrShiftNudgePutsPixelsBack() // jobs 13, 19, 20
+        {
+            Run("frame");
+            Paint(3, 3);
+            Select(2, 2, 4, 4);
+            Run(On(3, 3), "down Mouse0", "frame 2", On(6, 6), "frame");
+            Press("Escape");
+            Run("up Mouse0", "frame");
+            Assert.Equal(White, Pixel(3, 3));
+
+            Select(2, 2, 4, 4);
+            Run("down RightArrow", "frame", "up RightArrow", "down LeftShift", "frame 10");
+            Press("Escape");
+            Run("up LeftShift", "frame");
+            Assert.Equal(White, Pixel(3, 3));
+        }
     }
 }

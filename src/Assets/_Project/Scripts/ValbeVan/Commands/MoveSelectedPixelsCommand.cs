@@ -341,6 +341,7 @@ namespace ValbeVan
 
     public override void Cancel()
     {
+      Undo();
       base.Cancel();
 
       // Deselect all pixels to destroy the selection rects.
