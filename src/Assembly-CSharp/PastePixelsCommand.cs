@@ -181,7 +181,8 @@ namespace ValbeVan
                     }
                     else
                     {
-                        Cancel();
+                        Finish();
+                        Editor.CommandHandler.BeginCommand( new DeselectAllPixelsCommand() );
                     }
                 }
             }
@@ -190,7 +191,8 @@ namespace ValbeVan
             {
                 if (_lastMousePixelPos.Equals( _startPixelPos ))
                 {
-                    Cancel();
+                    Finish();
+                    Editor.CommandHandler.BeginCommand( new DeselectAllPixelsCommand() );
                 }
                 else
                 {
@@ -349,6 +351,7 @@ namespace ValbeVan
 
         public override void Cancel()
         {
+            Undo();
             base.Cancel();
             Editor.CommandHandler.BeginCommand( new DeselectAllPixelsCommand() );
         }

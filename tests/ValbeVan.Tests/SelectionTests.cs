@@ -345,5 +345,30 @@ namespace ValbeVan.Tests
             Run("up LeftShift", "frame");
             Assert.Equal(White, Pixel(3, 3));
         }
+
+        [Fact]
+        public void PastePlacedByAClickUndoesAndEscTakesItBack() // job 24
+        {
+            Run("frame");
+            Paint(3, 3);
+            Select(3, 3, 4, 4);
+            Press("LeftControl+C");
+            Press("Backspace");
+            Press("LeftControl+V");
+            Press("Escape");
+            Assert.Equal(Clear, Pixel(3, 3));
+
+            foreach ((int xy, int steps) in new[] { (3, 2), (10, 3) }) // a click on the paste, or off it (which paints too)
+            {
+                Press("LeftControl+V");
+                Drag("Mouse0", (xy, xy));
+                Assert.Equal(White, Pixel(3, 3));
+                for (int i = 0; i < steps; i++)
+                {
+                    Press("LeftControl+Z");
+                }
+                Assert.Equal(Clear, Pixel(3, 3));
+            }
+        }
     }
 }
