@@ -14,11 +14,14 @@ namespace ValbeVan
 
             // Copy pixels
             _pastedPixels = new List<Color32[]>();
+            var copyStart = 0;
             foreach (var pArray in pixels)
             {
                 var arr = new Color32[pArray.Length];
                 pArray.CopyTo( arr, 0 );
                 _pastedPixels.Add( arr );
+                _copyStarts.Add( arr, copyStart );
+                copyStart += arr.Length;
             }
             // Copy assignments
             _pixelAssignments = new Dictionary<int,int>(relativePixelAssignments);
@@ -235,6 +238,7 @@ namespace ValbeVan
                 var moveFunc = pr.moveFunc;
                 var rect = pr.rect;
                 var pixels = pr.pixels;
+                var copyStart = _copyStarts[pixels];
 
                 for (int x = 0; x < rect.width; ++x)
                 {
@@ -261,10 +265,10 @@ namespace ValbeVan
                             Editor.CurrentLayerData.Pixels[canvasPixelIndex] = pixels[pastedPixelIndex];
 
                             // Paint the copied assignment pixel data
-                            if (_pasteAssignments && _pixelAssignments.ContainsKey( pastedPixelIndex ))
+                            if (_pasteAssignments && _pixelAssignments.ContainsKey( copyStart + pastedPixelIndex ))
                             {
                                 Editor.PixelAssignmentHandler.AssignPixel( Editor.CurrentFrameNum, Editor.CurrentLayerNum,
-                                    canvasPixelIndex, _pixelAssignments[pastedPixelIndex] );
+                                    canvasPixelIndex, _pixelAssignments[copyStart + pastedPixelIndex] );
                             }
                         }
                     }
@@ -399,6 +403,8 @@ namespace ValbeVan
         private readonly List<Color32[]> _pastedPixels;
         // Relative positions of paired pixel assignments
         private readonly Dictionary<int, int> _pixelAssignments;
+        // Where each rect's pixels begin in the whole copy, which keys the assignments
+        private readonly Dictionary<Color32[], int> _copyStarts = new Dictionary<Color32[], int>();
 
         // Complete list of rects to paste, generated from Mirroring settings
         private readonly List<PasteRectData> _rectDatas = new List<PasteRectData>();

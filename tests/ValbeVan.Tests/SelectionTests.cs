@@ -370,5 +370,22 @@ namespace ValbeVan.Tests
                 Assert.Equal(Clear, Pixel(3, 3));
             }
         }
+
+        [Fact]
+        public void CopyOfRectsWithAssignmentsAtOneIndexPastesEach() // jobs 17, 24
+        {
+            Run("frame");
+            Paint(3, 3, true);
+            Paint(8, 8, true);
+            Run("down C");
+            Drag("Mouse1", (3, 3));
+            Run("up C", "frame");
+            Press("LeftControl+C");
+            Press("Backspace");
+            Press("Tab");
+            Press("LeftControl+V");
+            Assert.Equal(0, Assigned(3, 3));
+            Assert.Equal(1, Assigned(8, 8));
+        }
     }
 }

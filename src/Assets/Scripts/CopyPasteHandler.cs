@@ -90,6 +90,7 @@ namespace ValbeVan
             var rectList = new List<IntRect>();
             var pixelList = new List<Color32[]>();
             var pixelAssignmentDict = new Dictionary<int, int>();
+            var copyStart = 0; // where each rect's pixels begin in the whole copy, which keys the assignments
             foreach (var rect in SelectionHandler.SelectionRects)
             {
                 var pixels = new Color32[rect.width * rect.height];
@@ -106,13 +107,14 @@ namespace ValbeVan
                             Editor.CurrentLayerNum, canvasIndex);
                         if (assignmentIndex != -1)
                         {
-                            pixelAssignmentDict.Add(pixelIndex, assignmentIndex);
+                            pixelAssignmentDict.Add(copyStart + pixelIndex, assignmentIndex);
                         }
                     }
                 }
                 
                 rectList.Add(rect);
                 pixelList.Add(pixels);
+                copyStart += pixels.Length;
             }
             CurrentCopyData = new SelectionCopyData() { rectList = rectList, pixelList = pixelList, relativePixelAssignments = pixelAssignmentDict };
         }
