@@ -327,5 +327,65 @@ namespace ValbeVan.Tests
             Press("LeftControl+LeftShift+Z");
             Assert.Equal(nudged, State());
         }
+
+        [Fact]
+        public void EscDuringMoveOrShiftNudgePutsPixelsBack() // jobs 13, 19, 20
+        {
+            Run("frame");
+            Paint(3, 3);
+            Select(2, 2, 4, 4);
+            Run(On(3, 3), "down Mouse0", "frame 2", On(6, 6), "frame");
+            Press("Escape");
+            Run("up Mouse0", "frame");
+            Assert.Equal(White, Pixel(3, 3));
+
+            Select(2, 2, 4, 4);
+            Run("down RightArrow", "frame", "up RightArrow", "down LeftShift", "frame 10");
+            Press("Escape");
+            Run("up LeftShift", "frame");
+            Assert.Equal(White, Pixel(3, 3));
+        }
+
+        [Fact]
+        public void PastePlacedByAClickUndoesAndEscTakesItBack() // job 24
+        {
+            Run("frame");
+            Paint(3, 3);
+            Select(3, 3, 4, 4);
+            Press("LeftControl+C");
+            Press("Backspace");
+            Press("LeftControl+V");
+            Press("Escape");
+            Assert.Equal(Clear, Pixel(3, 3));
+
+            foreach ((int xy, int steps) in new[] { (3, 2), (10, 3) }) // a click on the paste, or off it (which paints too)
+            {
+                Press("LeftControl+V");
+                Drag("Mouse0", (xy, xy));
+                Assert.Equal(White, Pixel(3, 3));
+                for (int i = 0; i < steps; i++)
+                {
+                    Press("LeftControl+Z");
+                }
+                Assert.Equal(Clear, Pixel(3, 3));
+            }
+        }
+
+        [Fact]
+        public void CopyOfRectsWithAssignmentsAtOneIndexPastesEach() // jobs 17, 24
+        {
+            Run("frame");
+            Paint(3, 3, true);
+            Paint(8, 8, true);
+            Run("down C");
+            Drag("Mouse1", (3, 3));
+            Run("up C", "frame");
+            Press("LeftControl+C");
+            Press("Backspace");
+            Press("Tab");
+            Press("LeftControl+V");
+            Assert.Equal(0, Assigned(3, 3));
+            Assert.Equal(1, Assigned(8, 8));
+        }
     }
 }
