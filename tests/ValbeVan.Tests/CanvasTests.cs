@@ -98,7 +98,7 @@ namespace ValbeVan.Tests
             Press("LeftShift+W");
             Paint(3, 3);
             Press("LeftShift+W");
-            Run(Gui(Editor.LayerPanel.WindowRect.position + Editor.LayerPanel.GetPageLayerRect(0).center), "down Mouse1", "frame", "up Mouse1", "frame");
+            RightClick(LayerThumb(0));
             AssertUndoRedo(() => Run("click FLATTEN_LAYERS", "frame"));
 
             Assert.Empty(Editor.LayerPanel.HiddenLayers);

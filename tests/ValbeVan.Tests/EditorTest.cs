@@ -85,6 +85,21 @@ namespace ValbeVan.Tests
             Run("up " + button, "frame");
         }
 
+        /// <summary>The center of a layer thumbnail of the current page (GUI position).</summary>
+        protected static Vector2 LayerThumb(int i)
+        {
+            return Editor.LayerPanel.WindowRect.position + Editor.LayerPanel.GetPageLayerRect(i).center;
+        }
+
+        /// <summary>A right-click at the GUI position, with the modifier key held if given.</summary>
+        protected void RightClick(Vector2 pos, string modifier = null)
+        {
+            Run(Gui(pos));
+            if (modifier != null) Run("down " + modifier);
+            Run("down Mouse1", "frame", "up Mouse1", "frame");
+            if (modifier != null) Run("up " + modifier, "frame");
+        }
+
         /// <summary>A brush click on the pixel, assigned the next number in assignment mode when assign is set.</summary>
         protected void Paint(int x, int y, bool assign = false)
         {

@@ -227,18 +227,5 @@ namespace ValbeVan.Tests
             return Editor.FramePanel.WindowRect.position + Editor.FramePanel.GetPageFrameRect(i).center;
         }
 
-        private static Vector2 LayerThumb(int i)
-        {
-            return Editor.LayerPanel.WindowRect.position + Editor.LayerPanel.GetPageLayerRect(i).center;
-        }
-
-        private void RightClick(Vector2 pos, string modifier = null)
-        {
-            Run(Gui(pos));
-            if (modifier != null) Run("down " + modifier);
-            Run("down Mouse1", "frame", "up Mouse1", "frame");
-            if (modifier != null) Run("up " + modifier, "frame");
-        }
-
     }
 }
