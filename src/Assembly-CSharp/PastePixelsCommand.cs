@@ -239,12 +239,14 @@ namespace ValbeVan
                 var rect = pr.rect;
                 var pixels = pr.pixels;
                 var copyStart = _copyStarts[pixels];
+                // The pixels keep the size of the copied rect, which a diagonal mirror's rect swaps
+                var copyWidth = _oldSelectionRects[_pastedPixels.IndexOf( pixels )].width;
 
-                for (int x = 0; x < rect.width; ++x)
+                for (int x = 0; x < copyWidth; ++x)
                 {
-                    for (int y = 0; y < rect.height; ++y)
+                    for (int y = 0; y < pixels.Length / copyWidth; ++y)
                     {
-                        var pastedPixelIndex = y * rect.width + x;
+                        var pastedPixelIndex = y * copyWidth + x;
                         // Don't paint alpha 0 pixels
                         // This is really important, because dragging causes PasteRectData positions to go out of bounds often,
                         // causing incorrect alias memory modifications

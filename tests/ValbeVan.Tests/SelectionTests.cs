@@ -387,5 +387,21 @@ namespace ValbeVan.Tests
             Assert.Equal(0, Assigned(3, 3));
             Assert.Equal(1, Assigned(8, 8));
         }
+
+        [Fact]
+        public void NonSquarePasteUnderADiagonalMirrorLandsAsTheBrushMirrors() // jobs 12, 24
+        {
+            Run("frame");
+            Paint(2, 5);
+            Paint(3, 5);
+            Press("X");
+            Paint(4, 5);
+            Select(2, 5, 4, 5);
+            Press("LeftControl+C");
+            Press("Return");
+            Run("down Space", "down A", "frame", "down W", "frame", "up A", "up W", "up Space", "frame 10");
+            Press("LeftControl+V");
+            Assert.Equal(new[] { White, White, Blue }, new[] { Pixel(5, 2), Pixel(5, 3), Pixel(5, 4) });
+        }
     }
 }
