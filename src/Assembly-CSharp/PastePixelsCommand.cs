@@ -240,13 +240,13 @@ namespace ValbeVan
                 var pixels = pr.pixels;
                 var copyStart = _copyStarts[pixels];
                 // The pixels keep the size of the copied rect, which a diagonal mirror's rect swaps
-                var copyWidth = _oldSelectionRects[_pastedPixels.IndexOf( pixels )].width;
+                var copyRect = _oldSelectionRects[_pastedPixels.IndexOf( pixels )];
 
-                for (int x = 0; x < copyWidth; ++x)
+                for (int x = 0; x < copyRect.width; ++x)
                 {
-                    for (int y = 0; y < pixels.Length / copyWidth; ++y)
+                    for (int y = 0; y < copyRect.height; ++y)
                     {
-                        var pastedPixelIndex = y * copyWidth + x;
+                        var pastedPixelIndex = y * copyRect.width + x;
                         // Don't paint alpha 0 pixels
                         // This is really important, because dragging causes PasteRectData positions to go out of bounds often,
                         // causing incorrect alias memory modifications
