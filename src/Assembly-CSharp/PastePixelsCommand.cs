@@ -346,6 +346,7 @@ namespace ValbeVan
         {
             _newPixels.CopyTo( Editor.CurrentLayerData.Pixels, 0 );
 
+            SelectionHandler.IsSelectionActive = true;
             SelectionHandler.SelectionRects = new List<IntRect>( _newSelectionRects );
 
             Editor.CurrentLayerData.PixelAssignments = new Dictionary<int, PixelAssignmentData>( _newPixelAssignments );

@@ -10,6 +10,10 @@ namespace UnityEngine
 {
     public class Object
     {
+        /// <summary>Releases what the object holds (a texture's pixels); null is let be.</summary>
+        public static void Destroy(Object obj) => obj?.Release();
+
+        protected virtual void Release() { }
     }
 
     public class GameObject : Object
@@ -176,6 +180,8 @@ namespace UnityEngine
 
         public void Apply() { }
 
+        protected override void Release() => _pixels = null;
+
         /// <summary>PNG with the top row first.</summary>
         public byte[] EncodeToPNG()
         {
@@ -195,10 +201,18 @@ namespace UnityEngine
             return stream.ToArray();
         }
 
-        /// <summary>Reads a PNG (top row first) and takes its size.</summary>
+        /// <summary>Reads a PNG (top row first) and takes its size; false, and the texture as it was, for data that is no image.</summary>
         public bool LoadImage(byte[] data)
         {
-            ImageResult image = ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha);
+            ImageResult image;
+            try
+            {
+                image = ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
             width = image.Width;
             height = image.Height;
             _pixels = new Color32[width * height];

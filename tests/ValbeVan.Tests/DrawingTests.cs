@@ -294,7 +294,7 @@ namespace ValbeVan.Tests
             };
             foreach (var (rects, pixels) in cases)
             {
-                IntRect mirrored = Assert.Single(rects(rect).Distinct());
+                IntRect mirrored = Assert.Single(rects(rect));
                 var expected = rect.GetPixels().SelectMany(p => pixels(p).ToList()).OrderBy(p => p.y).ThenBy(p => p.x);
                 Assert.Equal(expected, mirrored.GetPixels());
             }

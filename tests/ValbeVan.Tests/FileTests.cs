@@ -57,8 +57,10 @@ namespace ValbeVan.Tests
             Restart("down U");
             Run("up U", "frame");
             Assert.Equal(1, Anim.NumFrames);
+            Press("LeftControl", "LeftShift", "Backspace");
 
             Menu("IMPORT_ANIM", "anim.json");
+            Press("LeftControl", "Z"); // the NEW before the load is not undone into it
 
             Assert.Equal((2, 2), (Anim.NumFrames, Anim.NumLayers));
             Assert.All(Anim.Frames, f => Assert.Equal(2, f.Layers.Count));
@@ -159,6 +161,10 @@ namespace ValbeVan.Tests
 
             Assert.Equal((5, 3, 1, 1), (Anim.Width, Anim.Height, Anim.NumFrames, Anim.NumLayers));
             Assert.Equal(pixels, Anim.Frames[0].Layers[0].Pixels);
+            AnimData imported = Anim;
+            File.WriteAllText("not.png", "not an image");
+            Menu("IMPORT_PNG", "not.png");
+            Assert.Same(imported, Anim);
         }
 
         [Fact] // job 46

@@ -66,7 +66,7 @@ namespace ValbeVan
                     CurrentCopyData = new FrameCopyData { frameData = new FrameData(Editor.CurrentFrameData) };
                 }
             }
-            else if (HotkeyManager.Cut)
+            else if (HotkeyManager.Cut && SelectionHandler.IsSelectionActive)
             {
                 CopySelectedPixels();
                 Editor.CommandHandler.BeginCommand(new DeleteSelectedPixelsCommand());

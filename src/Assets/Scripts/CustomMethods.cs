@@ -18,7 +18,7 @@ namespace ValbeVan
         [JsonProperty("compressed")]
         private LannorelSourceDataCompressed compressed
         {
-            get => _compressed.indices != null || pixelDataList == null ? _compressed : (_compressed = Compress());
+            get => pixelDataList == null ? _compressed : (_compressed = Compress());
             set => Decompress(_compressed = value);
         }
 

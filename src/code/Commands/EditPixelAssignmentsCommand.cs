@@ -61,7 +61,7 @@ namespace ValbeVan
                 if (Editor.CurrentLayerData.Pixels[editIndex].a > 0 || _erase)
                 {
                     Assign(editIndex, dataIndex);
-                    PixelAssignmentHandler.SetCurrentDataNum(PixelAssignmentHandler.CurrentDataNum + 1);
+                    if (!_erase) PixelAssignmentHandler.SetCurrentDataNum(PixelAssignmentHandler.CurrentDataNum + 1);
                 }
             }
             int prevFrameNum = Editor.CurrentFrameNum > 0 ? Editor.CurrentFrameNum - 1 : Editor.Anim.NumFrames - 1;

@@ -70,6 +70,10 @@ namespace ValbeVan
                     Finish();
                 }
             }
+            else
+            {
+                Cancel();
+            }
         }
 
         public void FindFillPositions(IntVector2 pixelPos, Color32 colorToReplace, List<IntVector2> floodPixelPositions)

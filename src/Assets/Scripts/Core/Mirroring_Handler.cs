@@ -420,6 +420,7 @@ namespace ValbeVan {
             foreach (var r in orect) {
                 var orect2 = new List<IntRect>();
                 orect2.AddRange(GetHorizontallyMirroredIntRectDiamond(r));
+                _rects.Clear(); // the helper refilled the shared list with what orect2 holds
 
                 foreach (var r2 in orect2) {
                     _rects.Add(r2);                   
@@ -438,6 +439,7 @@ namespace ValbeVan {
             foreach (var r in orect) {
                 var orect2 = new List<IntRect>();
                 orect2.AddRange(GetVerticallyMirroredIntRect(r));
+                _rects.Clear(); // the helper refilled the shared list with what orect2 holds
 
                 foreach (var r2 in orect2) {
                     _rects.Add(r2);                   
@@ -456,6 +458,7 @@ namespace ValbeVan {
             foreach (var r in orect) {
                 var orect2 = new List<IntRect>();
                 orect2.AddRange(GetVerticallyMirroredIntRectDiamond(r));
+                _rects.Clear(); // the helper refilled the shared list with what orect2 holds
 
                 foreach (var r2 in orect2) {
                     _rects.Add(r2);                   

@@ -390,6 +390,8 @@ namespace ValbeVan
 
         public override void Refresh()
         {
+            Destroy(_pickerTexture);
+            Destroy(_hueTexture);
             _pickerStyle = new GUIStyle();
             _pickerTexture = new Texture2D(NumColumns, NumRows, TextureFormat.ARGB32, false) { filterMode = FilterMode.Point, wrapMode = TextureWrapMode.Clamp };
             _pickerStyle.normal.background = _pickerTexture;

@@ -453,6 +453,7 @@ namespace ValbeVan
 
         public override void Refresh()
         {
+            foreach (GUIStyle oldStyle in _frameStyles) Destroy(oldStyle.normal.background);
             _frameStyles.Clear();
             for (int i = 0; i < Editor.Anim.NumFrames; i++)
             {

@@ -180,6 +180,7 @@ namespace ValbeVan
                 WindowRect.x = Mathf.Clamp(WindowRect.x, 0f, Screen.width - WindowRect.width);
                 WindowRect.y = Mathf.Clamp(WindowRect.y, 0f, Screen.height - WindowRect.height);
             }
+            Destroy(STYLE_GRID.normal.background);
             STYLE_GRID.normal.background = CreateBackgroundTexture(Editor.Anim.Settings.IsCanvasLightMode
                                                                    ? new Color(0.8f, 0.8f, 0.8f)
                                                                    : new Color(0.2f, 0.2f, 0.2f));

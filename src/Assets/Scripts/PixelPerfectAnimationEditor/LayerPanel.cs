@@ -318,6 +318,7 @@ namespace ValbeVan {
 		}
 		
 		public override void Refresh() {
+			foreach(GUIStyle oldStyle in _layerStyles) Destroy (oldStyle.normal.background);
 			_layerStyles.Clear ();
 			for(int i = 0; i < Editor.Anim.NumLayers; i ++) {
 				GUIStyle style = new GUIStyle();

@@ -77,6 +77,7 @@ namespace ValbeVan
                         if (animData != null)
                         {
                             Editor.LoadAnim(animData);
+                            Editor.CommandHandler.Clear(); // the history belongs to the animation before
                         }
                     }
                     catch (JsonReaderException ex)
@@ -112,7 +113,7 @@ namespace ValbeVan
             };
             serializer.Converters.Add(new StringEnumConverter());
 
-            if (!path.Contains(".json"))
+            if (!path.EndsWith(".json"))
             {
                 path += ".json";
             }
@@ -194,7 +195,7 @@ namespace ValbeVan
                 lannorelAnim.Frames.Add(lannorelFrame);
             }
 
-            path += ".json";
+            if (!path.EndsWith(".json")) path += ".json";
             using (StreamWriter sw = new StreamWriter(path))
             using (JsonWriter writer = new JsonTextWriter(sw))
             {
@@ -277,7 +278,7 @@ namespace ValbeVan
                 GridHeight = Editor.Anim.Height
             };
 
-            path += ".json";
+            if (!path.EndsWith(".json")) path += ".json";
             using (StreamWriter sw = new StreamWriter(path))
             using (JsonWriter writer = new JsonTextWriter(sw))
             {

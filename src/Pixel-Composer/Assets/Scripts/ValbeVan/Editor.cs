@@ -296,6 +296,7 @@ namespace ValbeVan {
 
 			//WRITE PNG DATA TO FILE//
 			Utils.SaveTextureToFile(exportTexture, exportPath);
+			Destroy(exportTexture);
 		}
 		public void ExportSpritesheet() {
 			int numFrames = Anim.NumFrames;
@@ -339,6 +340,7 @@ namespace ValbeVan {
 
 			//WRITE PNG DATA TO FILE//
 			Utils.SaveTextureToFile(exportTexture, exportPath);
+			Destroy(exportTexture);
 		}
 		public int GetGridIndexForPixelPos(IntVector2 pixelPos, int width) {
 			return (pixelPos.y * width) + pixelPos.x;
@@ -357,7 +359,7 @@ namespace ValbeVan {
 			byte[] imageDataPng = File.ReadAllBytes(path);
 			Texture2D importedTexture = new Texture2D(2, 2, TextureFormat.ARGB32, false);
 			try {
-				importedTexture.LoadImage(imageDataPng);
+				if(!importedTexture.LoadImage(imageDataPng)) return;
 				CreateBlankAnim(importedTexture.width, importedTexture.height);
 				SelectionHandler.StartInit();
 				CurrentFrameNum = 0;
@@ -372,6 +374,8 @@ namespace ValbeVan {
 				CommandHandler.Clear();
 			}catch(System.Exception e) {
 				Debug.LogError(e);
+			}finally {
+				Destroy(importedTexture);
 			}
 		}
 	}

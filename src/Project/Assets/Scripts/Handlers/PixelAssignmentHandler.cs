@@ -494,8 +494,8 @@ namespace ValbeVan {
         }
 
         public void DetermineCurrentDataNum() {
-            int firstUnassigned = 0;
-            for(int i = 0; i < Editor.Anim.Width * Editor.Anim.Height - 1; i++) {
+            int firstUnassigned = Editor.Anim.Width * Editor.Anim.Height;
+            for(int i = 0; i < Editor.Anim.Width * Editor.Anim.Height; i++) {
                 if(!DoesAssignedDataIndexExist(i)) {
                     firstUnassigned = i;
                     break;

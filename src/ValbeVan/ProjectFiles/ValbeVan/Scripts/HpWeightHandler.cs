@@ -230,7 +230,7 @@ namespace ValbeVan
 							}
 							else
 							{
-								float transparency = hpWeightNum < 1f ? Utils.Map((float)hpWeightNum, 1f, 0f, 0.25f, 0.66f) : Utils.Map((float)hpWeightNum, 1f, 3f, 0.25f, 66f);
+								float transparency = hpWeightNum < 100 ? Utils.Map(hpWeightNum / 100f, 1f, 0f, 0.25f, 0.66f) : Utils.Map(hpWeightNum / 100f, 1f, 3f, 0.25f, 0.66f);
 								
 								Color textColor = new Color(1f, 1f, 1f, transparency);
 								Utils.DrawNumber(drawPos, Mathf.RoundToInt(Editor.Anim.HpWeights[pixelIndex] * 100f), textColor, CanvasPanel.PixelSize.x * 0.33f);
@@ -243,7 +243,7 @@ namespace ValbeVan
 						Vector2 drawPos = CanvasPanel.GetGUIPosForPixelPos(new IntVector2(x, y));
 						Color32 pixel = Editor.CurrentLayerData.Pixels[index];
 						Color textColor = pixel.a > 0 ? Utils.GetContrastingColor(Editor.CurrentLayerData.Pixels[index]) : Color.white;
-						textColor = new Color(textColor.a, textColor.g, textColor.b, 50f);
+						textColor = new Color(textColor.r, textColor.g, textColor.b, 0.5f);
 						Color flashingColor = Color.Lerp(textColor, Color.red, letterPulse);
 						float letterSize = CanvasPanel.PixelSize.x * (0.15f + ((1f - letterPulse) * 0.2f));
 						Utils.DrawLetter("X", drawPos, flashingColor, letterSize);
@@ -377,6 +377,7 @@ namespace ValbeVan
 		{
             _weightPixels = new Color32[Editor.Anim.Width * Editor.Anim.Height];
 
+            Destroy(WeightStyle?.normal.background);
             WeightStyle = new GUIStyle();
             Texture2D tex = new Texture2D(Editor.Anim.Width, Editor.Anim.Height, TextureFormat.ARGB32, false)
             {
