@@ -177,7 +177,7 @@ namespace ValbeVan {
 				Reset();
 			}
 			//FRAME PANEL//
-			else if(HotkeyManager.FramePanelExportFrameClick && Input.GetMouseButtonDown(1)) {
+			else if(HotkeyManager.FramePanelExportFrameClick && Input.GetMouseButtonDown((int)MouseButton.Right)) {
 				ExportFrame(CurrentFrameNum);
 			}
 		}

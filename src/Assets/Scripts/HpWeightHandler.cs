@@ -265,7 +265,7 @@ namespace ValbeVan
 			int y;
 			if (CanvasPanel.GetPixelPosForMousePos(CanvasPanel.MousePosAABB, out x, out y))
 			{
-				if (Input.GetMouseButtonDown(0))
+				if (Input.GetMouseButtonDown((int)MouseButton.Left))
 				{
 					if (!Editor.SelectionHandler.IsSelectionActive)
 					{
@@ -283,7 +283,7 @@ namespace ValbeVan
 						}
 					}
 				}
-				else if (Input.GetMouseButtonDown(1))
+				else if (Input.GetMouseButtonDown((int)MouseButton.Right))
 				{
 					if (HotkeyManager.QuickFloodModifier)
 					{

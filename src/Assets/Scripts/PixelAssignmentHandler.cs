@@ -176,7 +176,7 @@ namespace ValbeVan {
                 IntVector2 pos = new IntVector2(mouseX, mouseY);
                 bool pixelIsAssigned = Editor.CurrentLayerData.PixelAssignments.ContainsKey(CanvasPanel.GetGridIndexForPixelPos(pos));
 
-                if(Input.GetMouseButtonDown(0)) {
+                if(Input.GetMouseButtonDown((int)MouseButton.Left)) {
                     if(Editor.SelectionHandler.IsSelectionActive) {
                         if(Editor.SelectionHandler.DoesSelectionContainPos(pos)) {
                             Editor.CommandHandler.BeginCommand(new MoveSelectedPixelsCommand(pos));
@@ -194,7 +194,7 @@ namespace ValbeVan {
                             Editor.CommandHandler.BeginCommand(new FillAssignmentsCommand(false));
                         }
                     }
-                } else if(Input.GetMouseButtonDown(1)) {
+                } else if(Input.GetMouseButtonDown((int)MouseButton.Right)) {
                     if(HotkeyManager.QuickFloodModifier) {
                         QuickFloodFill();
                     } else {

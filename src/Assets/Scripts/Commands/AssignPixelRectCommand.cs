@@ -55,7 +55,7 @@ namespace ValbeVan
 
 		public override void Update(float dt)
 		{
-			if (Input.GetMouseButtonUp(1))
+			if (Input.GetMouseButtonUp((int)MouseButton.Right))
 			{
 				if (_hadOldSelection == false && (_rect.width == 0 || _rect.height == 0))
 				{

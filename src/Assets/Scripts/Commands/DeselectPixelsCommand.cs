@@ -31,7 +31,7 @@ namespace ValbeVan
 
         public override void Update(float dt)
         {
-            if(Input.GetMouseButtonUp(1))
+            if(Input.GetMouseButtonUp((int)MouseButton.Right))
             {
                 if(_numRemovedRects == 0)
                 {

@@ -24,7 +24,7 @@ namespace ValbeVan
 
 		public override void Update(float dt)
 		{
-			if (!Input.GetMouseButton(1))
+			if (!Input.GetMouseButton((int)MouseButton.Right))
 			{
 				Finish();
 				return;

@@ -55,7 +55,7 @@ namespace ValbeVan
 
         public override void Update(float dt)
         {
-            if (!_fill && Input.GetMouseButtonUp(0) || _fill && Input.GetMouseButtonUp(1))
+            if (!_fill && Input.GetMouseButtonUp((int)MouseButton.Left) || _fill && Input.GetMouseButtonUp((int)MouseButton.Right))
             {
                 Finish();
                 return;

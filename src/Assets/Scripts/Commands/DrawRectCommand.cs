@@ -56,7 +56,7 @@ namespace ValbeVan
 
         public override void Update(float dt)
         {
-            if ((!_fill && Input.GetMouseButtonUp(0)) || (_fill && Input.GetMouseButtonUp(1)))
+            if ((!_fill && Input.GetMouseButtonUp((int)MouseButton.Left)) || (_fill && Input.GetMouseButtonUp((int)MouseButton.Right)))
             {
                 if (_rect.width == 0 || _rect.height == 0)
                 {

@@ -37,7 +37,7 @@ namespace ValbeVan
 
         public override void Update(float dt)
         {
-            if(Input.GetMouseButtonUp(0))
+            if(Input.GetMouseButtonUp((int)MouseButton.Left))
             {
                 Finish();
             }

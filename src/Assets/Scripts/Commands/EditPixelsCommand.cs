@@ -85,7 +85,7 @@ namespace ValbeVan
         /// <param name="dt"></param>
         public override void Update(float dt)
         {
-            if (Input.GetMouseButtonUp(0))
+            if (Input.GetMouseButtonUp((int)MouseButton.Left))
             {
                 Finish();
                 return;

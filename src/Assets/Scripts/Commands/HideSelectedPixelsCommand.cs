@@ -63,7 +63,7 @@ namespace ValbeVan
         /// <param name="dt"></param>
         public override void Update(float dt)
         {
-            if (HotkeyManager.HideSelectedPixelsStop || Input.GetMouseButtonDown(0) || Input.GetMouseButtonDown(1))
+            if (HotkeyManager.HideSelectedPixelsStop || Input.GetMouseButtonDown((int)MouseButton.Left) || Input.GetMouseButtonDown((int)MouseButton.Right))
             {
                 Finish();
             }

@@ -177,7 +177,7 @@ namespace ValbeVan
 
     public override void Update(float dt)
     {
-      if (Input.GetMouseButtonUp(0))
+      if (Input.GetMouseButtonUp((int)MouseButton.Left))
       {
         // Check the last mouse pixel pos to see if it changed from where it started.
         if (_lastMousePixelPos.Equals(_startPixelPos))

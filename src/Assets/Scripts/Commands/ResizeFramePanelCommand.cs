@@ -54,7 +54,7 @@ namespace ValbeVan
 
         public override void Update(float dt)
         {
-            if (Input.GetMouseButtonUp(1))
+            if (Input.GetMouseButtonUp((int)MouseButton.Right))
             {
                 if (FramePanel.NumRows == _oldNumRows && FramePanel.NumColumns == _oldNumColumns)
                 {

@@ -39,7 +39,7 @@ namespace ValbeVan
 
 		public override void Update(float dt)
 		{
-			if (Input.GetMouseButtonUp(1))
+			if (Input.GetMouseButtonUp((int)MouseButton.Right))
 			{
 				if (LayerPanel.NumLayersPerPage == _oldNumLayersPerPage)
 				{

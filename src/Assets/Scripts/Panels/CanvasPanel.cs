@@ -152,7 +152,7 @@ namespace ValbeVan
       {
         IntVector2 pixelPos = new IntVector2(x, y);
         Color32 currentPixelColor = Editor.CurrentLayerData.Pixels[GetGridIndexForPixelPos(pixelPos)];
-        if (Input.GetMouseButtonDown(0) && Editor.CommandHandler.CurrentCommandType != CommandType.PastePixels)
+        if (Input.GetMouseButtonDown((int)MouseButton.Left) && Editor.CommandHandler.CurrentCommandType != CommandType.PastePixels)
         {
           if (Editor.SelectionHandler.IsSelectionActive && !pixelAssignmentMode)
           {
@@ -193,7 +193,7 @@ namespace ValbeVan
             }
           }
         }
-        else if (Input.GetMouseButtonDown(1))
+        else if (Input.GetMouseButtonDown((int)MouseButton.Right))
         {
           bool isCurrentSelectionEmpty = !Editor.SelectionHandler.IsSelectionActive;
           bool shouldFloodSelectionWhenRightClickIsPressed = !Editor.SelectionHandler.IsSelectionActive
@@ -229,7 +229,7 @@ namespace ValbeVan
       }
       else if (!pixelAssignmentMode)
       {
-        if (Input.GetMouseButtonDown(0))
+        if (Input.GetMouseButtonDown((int)MouseButton.Left))
         {
           if (HotkeyManager.CircleModifier)
           {
@@ -239,12 +239,12 @@ namespace ValbeVan
           {
             Editor.CommandHandler.BeginCommand(new DrawRectCommand(color, false));
           }
-          else if (Input.GetMouseButtonDown(0) && HotkeyManager.LineModifier)
+          else if (Input.GetMouseButtonDown((int)MouseButton.Left) && HotkeyManager.LineModifier)
           {
             Editor.CommandHandler.BeginCommand(new DrawLineCommand(color));
           }
         }
-        else if (Input.GetMouseButtonDown(1))
+        else if (Input.GetMouseButtonDown((int)MouseButton.Right))
         {
           if (HotkeyManager.CircleModifier)
           {

@@ -125,14 +125,14 @@ namespace ValbeVan {
 					int actualLayerNum = GetActualLayerNum(i);
 					if(actualLayerNum < Editor.Anim.NumLayers) {
 						HoveredActualLayerNum = actualLayerNum;
-						if(Input.GetMouseButtonDown(0)) {
+						if(Input.GetMouseButtonDown((int)MouseButton.Left)) {
 							//click on the page layer.
 							if(actualLayerNum != CurrentLayerNum) {
 								//set the layer to the layer you selected.
 								Editor.CommandHandler.BeginCommand (new SetLayerCommand(actualLayerNum));
 							}
 						}
-						else if(Input.GetMouseButtonDown (1)) {
+						else if(Input.GetMouseButtonDown ((int)MouseButton.Right)) {
 							//toggle layer visibility (or delete if the hotkey is enabled)
 							if(HotkeyManager.LayerPanelDeleteLayerClick) {
 								Editor.CommandHandler.BeginCommand (new DeleteLayerCommand(actualLayerNum));

@@ -130,7 +130,7 @@ namespace ValbeVan
             {
                 Editor.CommandHandler.BeginCommand(new ZoomPanelCommand(this, wheel));
             }
-            else if (Input.GetMouseButtonDown(1))
+            else if (Input.GetMouseButtonDown((int)MouseButton.Right))
             {
                 if (IsResizeable && GetCornerForPos(mousePos, out _hoveredCorner))
                 {
