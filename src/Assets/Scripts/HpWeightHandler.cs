@@ -30,7 +30,7 @@ namespace ValbeVan
 		private void Awake()
 		{
             CreateGUIStyles();
-            CurrentWeightPercent = 100;
+            CurrentWeightPercent = Editor.NEUTRAL_HP_WEIGHT_PERCENT;
 		}
 
 		public void Setup() {}
@@ -230,7 +230,7 @@ namespace ValbeVan
 							}
 							else
 							{
-								float transparency = hpWeightNum < 100 ? Utils.Map(hpWeightNum / 100f, 1f, 0f, 0.25f, 0.66f) : Utils.Map(hpWeightNum / 100f, 1f, 3f, 0.25f, 0.66f);
+								float transparency = hpWeightNum < Editor.NEUTRAL_HP_WEIGHT_PERCENT ? Utils.Map(hpWeightNum / 100f, 1f, 0f, 0.25f, 0.66f) : Utils.Map(hpWeightNum / 100f, 1f, 3f, 0.25f, 0.66f);
 								
 								Color textColor = new Color(1f, 1f, 1f, transparency);
 								Utils.DrawNumber(drawPos, Mathf.RoundToInt(Editor.Anim.HpWeights[pixelIndex] * 100f), textColor, CanvasPanel.PixelSize.x * 0.33f);

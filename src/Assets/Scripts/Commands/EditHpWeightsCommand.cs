@@ -62,7 +62,7 @@ namespace ValbeVan
         {
             var gridIndex = CanvasPanel.GetGridIndexForPixelPos(pixelPos);
             var shouldErase =
-                _erase || HpWeightHandler.CurrentWeightPercent == 100;
+                _erase || HpWeightHandler.CurrentWeightPercent == Editor.NEUTRAL_HP_WEIGHT_PERCENT;
             if (Editor.CurrentLayerData.PixelAssignments.ContainsKey(gridIndex) && 
                 !Editor.LayerPanel.IsLayerHidden(Editor.CurrentLayerNum))
             {

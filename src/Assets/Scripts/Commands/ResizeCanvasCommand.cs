@@ -116,15 +116,15 @@ namespace ValbeVan
 
             // Clamp to sane range
             var newWidth = Editor.Anim.Width + amount;
-            if (newWidth < 3)
+            if (newWidth < CanvasPanel.MIN_WIDTH)
             {
-                amount = 3 - Editor.Anim.Width;
-                newWidth = 3;
+                amount = CanvasPanel.MIN_WIDTH - Editor.Anim.Width;
+                newWidth = CanvasPanel.MIN_WIDTH;
             }
-            else if (newWidth > 512)
+            else if (newWidth > CanvasPanel.MAX_WIDTH)
             {
-                amount = 512 - Editor.Anim.Width;
-                newWidth = 512;
+                amount = CanvasPanel.MAX_WIDTH - Editor.Anim.Width;
+                newWidth = CanvasPanel.MAX_WIDTH;
             }
             if (amount == 0)
                 return;
@@ -252,15 +252,15 @@ namespace ValbeVan
 
             // Clamp to sane range
             var newHeight = Editor.Anim.Height + amount;
-            if (newHeight < 3)
+            if (newHeight < CanvasPanel.MIN_HEIGHT)
             {
-                amount = 3 - Editor.Anim.Height;
-                newHeight = 3;
+                amount = CanvasPanel.MIN_HEIGHT - Editor.Anim.Height;
+                newHeight = CanvasPanel.MIN_HEIGHT;
             }
-            else if (newHeight > 512)
+            else if (newHeight > CanvasPanel.MAX_HEIGHT)
             {
-                amount = 512 - Editor.Anim.Height;
-                newHeight = 512;
+                amount = CanvasPanel.MAX_HEIGHT - Editor.Anim.Height;
+                newHeight = CanvasPanel.MAX_HEIGHT;
             }
             if (amount == 0)
                 return;

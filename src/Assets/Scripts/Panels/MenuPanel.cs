@@ -101,7 +101,7 @@ namespace ValbeVan {
 				if(GUILayout.Button("LOD", STYLE_BUTTON_OFF, GUILayout.Width(ContentsHeight), GUILayout.Height(ContentsHeight)) )
 					Editor.JsonHandler.Import();
 
-				GUILayout.Space(2);
+				GUILayout.Space(SPACING_SMALL);
 
 				GUI.SetNextControlName("EXPORT_ANIM");
 				if(GUILayout.Button("SAV", STYLE_BUTTON_OFF, GUILayout.Width(ContentsHeight), GUILayout.Height(ContentsHeight)) )
@@ -112,7 +112,7 @@ namespace ValbeVan {
 				GUI.SetNextControlName("LANNOREL_LABEL");
 				GUILayout.Label("LANNOREL:", STYLE_LANNOREL_LABEL, GUILayout.Width(ContentsHeight), GUILayout.Height(ContentsHeight) );
 
-				GUILayout.Space(2);
+				GUILayout.Space(SPACING_SMALL);
 
 				GUI.SetNextControlName("EXPORT_LANNOREL_SOURCE");
 				if(GUILayout.Button("SRC", STYLE_BUTTON_OFF, GUILayout.Width(ContentsHeight), GUILayout.Height(ContentsHeight)) )
@@ -124,7 +124,7 @@ namespace ValbeVan {
 				if(GUILayout.Button("ANM", STYLE_BUTTON_OFF, GUILayout.Width(ContentsHeight), GUILayout.Height(ContentsHeight)) )
 					Editor.JsonHandler.ExportLannorelAnim();
 
-				GUILayout.Space(2);
+				GUILayout.Space(SPACING_SMALL);
 
 				GUI.SetNextControlName("EXPORT_SPRITESHEET");
 				if(GUILayout.Button("SHT", STYLE_BUTTON_OFF, GUILayout.Width(ContentsHeight), GUILayout.Height(ContentsHeight)) )
@@ -148,7 +148,7 @@ namespace ValbeVan {
 				#region CANVAS DIMENSIONS
 				GUI.SetNextControlName("WIDTH");
 				_widthStr 	 = GUILayout.TextField(_widthStr, STYLE_DIMENSIONS, GUILayout.Width(30), GUILayout.Height(ContentsHeight) );
-				GUILayout.Space(2);
+				GUILayout.Space(SPACING_SMALL);
 				GUI.SetNextControlName("HEIGHT");
 				_heightStr 	 = GUILayout.TextField(_heightStr, STYLE_DIMENSIONS, GUILayout.Width(30), GUILayout.Height(ContentsHeight) );
 				#endregion
@@ -161,7 +161,7 @@ namespace ValbeVan {
 				if(GUILayout.Button("NEW", STYLE_BUTTON_OFF, GUILayout.Width(ContentsHeight), GUILayout.Height(ContentsHeight)) )
 					Editor.Reset();
 
-				GUILayout.Space(2);
+				GUILayout.Space(SPACING_SMALL);
 				GUI.SetNextControlName("RESET");
 				if(GUILayout.Button("RST", STYLE_BUTTON_OFF, GUILayout.Width(ContentsHeight), GUILayout.Height(ContentsHeight)) )
 					Editor.ResetSettings();
@@ -172,7 +172,7 @@ namespace ValbeVan {
 				if(GUILayout.Button("CCW", STYLE_BUTTON_OFF, GUILayout.Width(ContentsHeight), GUILayout.Height(ContentsHeight)) )
 						Editor.CommandHandler.BeginCommand( new RotateCanvasCommand(false) );
 
-				GUILayout.Space(2);
+				GUILayout.Space(SPACING_SMALL);
 
 				GUI.SetNextControlName("CW");
 				if(GUILayout.Button("CW", STYLE_BUTTON_OFF, GUILayout.Width(ContentsHeight), GUILayout.Height(ContentsHeight)) )
@@ -184,7 +184,7 @@ namespace ValbeVan {
 				if(GUILayout.Button("F/", STYLE_BUTTON_OFF, GUILayout.Width(ContentsHeight), GUILayout.Height(ContentsHeight)) )
 						Editor.CommandHandler.BeginCommand( new FlipCanvasCommand(true) );
 
-				GUILayout.Space(2);
+				GUILayout.Space(SPACING_SMALL);
 
 				GUI.SetNextControlName("FLIP_Y");
 				if(GUILayout.Button("F\\", STYLE_BUTTON_OFF, GUILayout.Width(ContentsHeight), GUILayout.Height(ContentsHeight)) )
@@ -199,7 +199,7 @@ namespace ValbeVan {
 				GUI.SetNextControlName("CURRENT_FRAME_NUM");
 				GUILayout.Label(Editor.CurrentFrameNum.ToString(), STYLE_FRAME_NUM, GUILayout.Width(ContentsHeight), GUILayout.Height(ContentsHeight) );
 
-				GUILayout.Space(2);
+				GUILayout.Space(SPACING_SMALL);
 
 
 				GUI.SetNextControlName("CURRENT_FRAME_TIME");
@@ -224,14 +224,14 @@ namespace ValbeVan {
 							GUILayout.Width(ContentsHeight), GUILayout.Height(ContentsHeight)) )
 						SetToolMode(ToolMode.Brush);
 
-				GUILayout.Space(2);
+				GUILayout.Space(SPACING_SMALL);
 
 				GUI.SetNextControlName("TOOL_ERASER");
 					if(GUILayout.Button( "E", CurrentToolMode == ToolMode.Eraser ? STYLE_BUTTON_ON : STYLE_BUTTON_OFF, 
 							GUILayout.Width(ContentsHeight), GUILayout.Height(ContentsHeight)) )
 						SetToolMode(ToolMode.Eraser);
 
-				GUILayout.Space(2);
+				GUILayout.Space(SPACING_SMALL);
 
 				GUI.SetNextControlName("TOOL_FILL");
 					if(GUILayout.Button( "G", CurrentToolMode == ToolMode.Fill ? STYLE_BUTTON_ON : STYLE_BUTTON_OFF, 
@@ -252,7 +252,7 @@ namespace ValbeVan {
 					GUILayout.Label( "PP", STYLE_BUTTON_INACTIVE,
 							GUILayout.Width(ContentsHeight), GUILayout.Height(ContentsHeight));
 
-				GUILayout.Space(2);
+				GUILayout.Space(SPACING_SMALL);
 
 				GUI.SetNextControlName("ROT_MIRROR");
 					if(GUILayout.Button( "ROT", RotationMirroring ? STYLE_BUTTON_ON : STYLE_BUTTON_OFF, 
@@ -270,14 +270,14 @@ namespace ValbeVan {
 						GUILayout.Width(ContentsHeight), GUILayout.Height(ContentsHeight) )  )
 					Editor.Anim.Settings.IsRotated = !Editor.Anim.Settings.IsRotated;
 
-				GUILayout.Space(2);
+				GUILayout.Space(SPACING_SMALL);
 
 				GUI.SetNextControlName("FLATTEN_LAYERS");
 				if(GUILayout.Button( "FLT", STYLE_BUTTON_OFF, 
 						GUILayout.Width(ContentsHeight), GUILayout.Height(ContentsHeight) )  )
 					Editor.CommandHandler.BeginCommand( new FlattenLayersCommand() );
 
-				GUILayout.Space(2);
+				GUILayout.Space(SPACING_SMALL);
 
 				GUI.SetNextControlName("SHOW_GRID");
 				if(Editor.PixelAssignmentHandler.IsAssignmentModeActive) {
@@ -291,7 +291,7 @@ namespace ValbeVan {
 						Editor.CanvasPanel.ShowGridNormal = !Editor.CanvasPanel.ShowGridNormal;
 				}
 
-				GUILayout.Space(2);
+				GUILayout.Space(SPACING_SMALL);
 
 				GUI.SetNextControlName("BG_COLOR");
 				if(GUILayout.Button( "◪", Editor.Anim.Settings.IsCanvasLightMode ? STYLE_BG_COLOR_LIGHT : STYLE_BG_COLOR_DARK, 
@@ -300,7 +300,7 @@ namespace ValbeVan {
 					Editor.RefreshAll = true;
 				}
 
-				GUILayout.Space(2);
+				GUILayout.Space(SPACING_SMALL);
 
 				GUI.SetNextControlName("SHOW_SELECTED_ASSIGNMENTS");
 					if(GUILayout.Button( "=", Editor.PixelAssignmentHandler.ShowSelectedAssignments ? STYLE_GRID_ON : STYLE_GRID_OFF, 
