@@ -287,8 +287,7 @@ namespace ValbeVan {
 		
 		//EXPORT/IMPORT//
 		public void ExportFrame(int frameNum) {
-			Texture2D exportTexture;
-			exportTexture = new Texture2D(CanvasPanel.Anim.Width, CanvasPanel.Anim.Height, TextureFormat.ARGB32, false) {filterMode=FilterMode.Point, wrapMode=TextureWrapMode.Clamp};
+			Texture2D exportTexture = new Texture2D(CanvasPanel.Anim.Width, CanvasPanel.Anim.Height, TextureFormat.ARGB32, false) {filterMode=FilterMode.Point, wrapMode=TextureWrapMode.Clamp};
 			exportTexture.SetPixels32(FramePanel.GetFlattenedPixels(frameNum));
 			exportTexture.Apply();
 
@@ -331,8 +330,7 @@ namespace ValbeVan {
 				}
 			}
 			
-			Texture2D exportTexture;
-			exportTexture = new Texture2D(exportWidth, exportHeight, TextureFormat.ARGB32, false) {filterMode=FilterMode.Point, wrapMode=TextureWrapMode.Clamp};
+			Texture2D exportTexture = new Texture2D(exportWidth, exportHeight, TextureFormat.ARGB32, false) {filterMode=FilterMode.Point, wrapMode=TextureWrapMode.Clamp};
 			exportTexture.SetPixels32(pixels);
 			exportTexture.Apply();
 

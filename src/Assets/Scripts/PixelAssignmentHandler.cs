@@ -490,7 +490,7 @@ namespace ValbeVan {
 
             ShowSelectedAssignments = false;
 
-            Camera.main.backgroundColor = IsAssignmentModeActive ? _assignmentBackgroundColor : (Color) _normalBackgroundColor;
+            Camera.main.backgroundColor = IsAssignmentModeActive ? _assignmentBackgroundColor : _normalBackgroundColor;
         }
 
         public void DetermineCurrentDataNum() {

@@ -27,7 +27,6 @@ namespace ValbeVan
                 {
                     for (int y = 0; y < rect.height; y++)
                     {
-                        int selectionIndex = GetIndexForSelectionRectPixelPos(x, y, rect);
                         int editIndex = CanvasPanel.GetGridIndexForPixelPos(GetCanvasPixelPosForSelectionRectPixelPos(x, y, rect));
                         int oldAssignedDateIndex = Editor.PixelAssignmentHandler.GetAssignedDataIndex(Editor.CurrentFrameNum, Editor.CurrentLayerNum, editIndex);
                         if(oldAssignedDateIndex != -1)
@@ -91,7 +90,7 @@ namespace ValbeVan
         }
         IntVector2 GetSelectionRectPixelPosForIndex(int index, IntRect rect)
         {
-            return new IntVector2(index % rect.width, Mathf.FloorToInt((float)index / (float) rect.width));
+            return new IntVector2(index % rect.width, Mathf.FloorToInt((float)index / rect.width));
         }
 
         IntVector2 GetCanvasPixelPosForSelectionRectPixelPos(int x, int y, IntRect rect)

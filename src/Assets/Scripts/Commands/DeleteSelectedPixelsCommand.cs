@@ -99,7 +99,6 @@ namespace ValbeVan
                 {
                     for (var y = 0; y < rect.height; y++)
                     {
-                        var index = GetIndexForSelectionRectPixelPos(x, y, rect);
                         var gridIndex = CanvasPanel.GetGridIndexForPixelPos(GetCanvasPixelPosForSelectionRectPixelPos(x, y, rect));
                         if (_deletedPixels.ContainsKey(gridIndex) || (gridIndex >= Editor.CurrentLayerData.Pixels.Length) ||
                             Editor.CurrentLayerData.Pixels[gridIndex].a == 0) continue;

@@ -64,10 +64,6 @@ namespace ValbeVan
                     if (!_erase) PixelAssignmentHandler.SetCurrentDataNum(PixelAssignmentHandler.CurrentDataNum + 1);
                 }
             }
-            int prevFrameNum = Editor.CurrentFrameNum > 0 ? Editor.CurrentFrameNum - 1 : Editor.Anim.NumFrames - 1;
-            int prevTrackedEditIndex = PixelAssignmentHandler.GetGridIndexForDataIndex(prevFrameNum, Editor.CurrentLayerNum, dataIndex);
-            IntVector2 prevTrackedPixelPos = CanvasPanel.GetPixelPosForGridIndex(prevTrackedEditIndex);
-
         }
 
         private void Assign(int gridIndex, int dataIndex)

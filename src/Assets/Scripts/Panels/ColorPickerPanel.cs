@@ -284,7 +284,7 @@ namespace ValbeVan
         // Given an index for a color in the picker, return the position of it
         private IntVector2 GetPickerPixelPosForIndex(int index)
         {
-            return new IntVector2(index % NumColumns, Mathf.FloorToInt((float)index / (float)NumColumns));
+            return new IntVector2(index % NumColumns, Mathf.FloorToInt((float)index / NumColumns));
         }
 
         // Given a pixel color's position, find its corresponding Rect on the UI. So you can draw a box around it, etc.

@@ -69,7 +69,7 @@ namespace ValbeVan
 
             GUI.BeginGroup(new Rect(Vector2.zero, WindowRect.size));
 
-            CurrentFramePageNum = Mathf.FloorToInt((float)CurrentFrameNum / (float)NumFramesPerPage);
+            CurrentFramePageNum = Mathf.FloorToInt((float)CurrentFrameNum / NumFramesPerPage);
             StartingFrameNum = CurrentFramePageNum * NumFramesPerPage;
 
             for (int pageFrameNum = 0; pageFrameNum < NumFramesPerPage; pageFrameNum++)
@@ -385,7 +385,7 @@ namespace ValbeVan
             Vector2 frameSize = GetFrameSize();
 
             int frameXInd = pageFrameNum % NumColumns;
-            int frameYInd = Mathf.FloorToInt((float)pageFrameNum / (float)NumColumns);
+            int frameYInd = Mathf.FloorToInt((float)pageFrameNum / NumColumns);
             return new Rect(BorderSize + frameXInd * (frameSize.x + BorderSize),
                             BorderSize + frameYInd * (frameSize.y + BorderSize),                            
                             frameSize.x,
@@ -397,7 +397,7 @@ namespace ValbeVan
             Vector2 frameSize = GetFrameSize();
 
             int frameXInd = pageFrameNum % NumColumns;
-            int frameYInd = Mathf.FloorToInt((float)pageFrameNum / (float)NumColumns);
+            int frameYInd = Mathf.FloorToInt((float)pageFrameNum / NumColumns);
             return new Rect(BorderSize + frameXInd * (frameSize.x + BorderSize),
                             frameYInd * (frameSize.y + BorderSize),
                             frameSize.x,

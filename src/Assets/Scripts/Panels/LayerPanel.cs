@@ -59,7 +59,7 @@ namespace ValbeVan {
 				return;
 			}
 			GUI.BeginGroup (new Rect(Vector2.zero, WindowRect.size));
-			CurrentLayerPageNum = Mathf.FloorToInt((float)CurrentLayerNum / (float)NumLayersPerPage);
+			CurrentLayerPageNum = Mathf.FloorToInt((float)CurrentLayerNum / NumLayersPerPage);
 			StartingLayerNum = NumLayersPerPage * CurrentLayerPageNum;
 			for (int i = 0; i < NumLayersPerPage; i++) {
 				
@@ -313,7 +313,7 @@ namespace ValbeVan {
 		
 		public override Vector2 AspectRatio {
 			get {
-				return new Vector2(Editor.Anim.Width, (float)Editor.Anim.Height * NumLayersPerPage).normalized;
+				return new Vector2(Editor.Anim.Width, Editor.Anim.Height * NumLayersPerPage).normalized;
 			}
 		}
 		
@@ -322,9 +322,7 @@ namespace ValbeVan {
 			_layerStyles.Clear ();
 			for(int i = 0; i < Editor.Anim.NumLayers; i ++) {
 				GUIStyle style = new GUIStyle();
-				Texture2D texture;
-				
-				texture = new Texture2D (Editor.Anim.Width, Editor.Anim.Height, TextureFormat.ARGB32, false) { filterMode = FilterMode.Point, wrapMode = TextureWrapMode.Clamp };
+				Texture2D texture = new Texture2D (Editor.Anim.Width, Editor.Anim.Height, TextureFormat.ARGB32, false) { filterMode = FilterMode.Point, wrapMode = TextureWrapMode.Clamp };
 				if(Editor.CurrentFrameData != null) {
 					texture.SetPixels32 (Editor.CurrentFrameData.Layers[i].Pixels);
 				}
