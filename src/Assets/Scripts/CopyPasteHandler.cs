@@ -73,14 +73,14 @@ namespace ValbeVan
             }
             else if (HotkeyManager.Paste && CurrentCopyData != null)
             {
-                if (CurrentCopyData is FrameCopyData data1)
+                if (CurrentCopyData is FrameCopyData frameCopyData)
                 {
-                    Editor.CommandHandler.BeginCommand(new PasteFrameCommand(data1));
+                    Editor.CommandHandler.BeginCommand(new PasteFrameCommand(frameCopyData));
                 }
                 else
                 {
-                    var data2 = (SelectionCopyData)CurrentCopyData;
-                    Editor.CommandHandler.BeginCommand(new PastePixelsCommand(data2.rectList, data2.pixelList, data2.relativePixelAssignments, Editor.PixelAssignmentHandler.IsAssignmentModeActive));
+                    var selectionCopyData = (SelectionCopyData)CurrentCopyData;
+                    Editor.CommandHandler.BeginCommand(new PastePixelsCommand(selectionCopyData.rectList, selectionCopyData.pixelList, selectionCopyData.relativePixelAssignments, Editor.PixelAssignmentHandler.IsAssignmentModeActive));
                 }
             }
         }

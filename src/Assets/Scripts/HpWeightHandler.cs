@@ -22,7 +22,7 @@ namespace ValbeVan
         public GUIStyle STYLE_MOUSE_LABEL_NUMERIC_BACK;
 
         private readonly Color32 _normalBackgroundColor = new Color32(64, 75, 59, 255);
-        private readonly Color32 _assignmentBackgroundColor = new Color32(100, 75, 155, 255);
+        private readonly Color32 _hpWeightBackgroundColor = new Color32(100, 75, 155, 255);
         private Color32[] _weightPixels;
 
         public GUIStyle WeightStyle { get; private set; }
@@ -51,16 +51,16 @@ namespace ValbeVan
 
 		public void OnUpdate(float dt)
 		{
-			HandkeKeyboardInput();
+			HandleKeyboardInput();
 			HandleNumericKeys();
 			HandleMouseInput();
 		}
 
-		private void HandkeKeyboardInput()
+		private void HandleKeyboardInput()
 		{
 			if (HotkeyManager.HpWeightModeToggle)
 			{
-				SetAssignmentMode(!IsHpWeightModeActive);
+				SetHpWeightMode(!IsHpWeightModeActive);
 			}
 
 			if (IsHpWeightModeActive)
@@ -75,13 +75,13 @@ namespace ValbeVan
             }
 		}
 
-		public void SetAssignmentMode(bool active)
+		public void SetHpWeightMode(bool active)
 		{
 			IsHpWeightModeActive = active;
 
             Editor.PixelAssignmentHandler.IsAssignmentModeActive = false;
 
-            Camera.main.backgroundColor = IsHpWeightModeActive ? _assignmentBackgroundColor : _normalBackgroundColor;
+            Camera.main.backgroundColor = IsHpWeightModeActive ? _hpWeightBackgroundColor : _normalBackgroundColor;
 		}
 
         private void HandleNumericKeys()
@@ -164,31 +164,31 @@ namespace ValbeVan
             }
 
             Vector2 pos = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y) + new Vector2(15f, 13f);
-            string num;
+            string label;
             if (CurrentWeightPercent == Editor.ANCHOR_HP_WEIGHT_PERCENT)
             {
-                num = "A";
+                label = "A";
             }
             else if (CurrentWeightPercent == Editor.EXPLOSIVE_HP_WEIGHT_PERCENT)
             {
-                num = "E";
+                label = "E";
             }
             else if (CurrentWeightPercent == Editor.INVULNERABLE_HP_WEIGHT_PERCENT)
             {
-                num = "R";
+                label = "R";
             }
             else if (CurrentWeightPercent == Editor.INTANGIBLE_HP_WEIGHT_PERCENT)
             {
-                num = "I";
+                label = "I";
             }
             else
             {
-                num = CurrentWeightPercent.ToString();
+                label = CurrentWeightPercent.ToString();
             }
             GUI.depth = -1;
-            GUI.Label(new Rect(pos, new Vector2(100f, 100f)), num, IsSettingNumericValue ? STYLE_MOUSE_LABEL_NUMERIC_BACK : STYLE_MOUSE_LABEL_BACK);
+            GUI.Label(new Rect(pos, new Vector2(100f, 100f)), label, IsSettingNumericValue ? STYLE_MOUSE_LABEL_NUMERIC_BACK : STYLE_MOUSE_LABEL_BACK);
             GUI.depth = -2;
-            GUI.Label(new Rect(pos - new Vector2(1f, 1f), new Vector2(100f, 100f)), num, IsSettingNumericValue ? STYLE_MOUSE_LABEL_NUMERIC_FRONT : STYLE_MOUSE_LABEL_FRONT);
+            GUI.Label(new Rect(pos - new Vector2(1f, 1f), new Vector2(100f, 100f)), label, IsSettingNumericValue ? STYLE_MOUSE_LABEL_NUMERIC_FRONT : STYLE_MOUSE_LABEL_FRONT);
         }
 
         private void LabelPixelAssignments()

@@ -29,11 +29,11 @@ namespace ValbeVan
 
         public AnimData LoadAutosave()
         {
-            string animData = PlayerPrefs.GetString("ANIM_DATA", string.Empty);
-            Debug.Log(animData);
+            string json = PlayerPrefs.GetString("ANIM_DATA", string.Empty);
+            Debug.Log(json);
 
             // Deserailize the animation data.
-            return animData != string.Empty ? JsonConvert.DeserializeObject<AnimData>(animData) : null;
+            return json != string.Empty ? JsonConvert.DeserializeObject<AnimData>(json) : null;
         }
 
         public void SaveAutosave(AnimData animData)
@@ -153,7 +153,7 @@ namespace ValbeVan
             for (int i = 0; i < Editor.Anim.Frames.Count; i++)
             {
                 FrameData frame = Editor.Anim.Frames[i];
-                Dictionary<int, PixelAssignmentData> currentLayer = Editor.Anim.Frames[i].Layers[Editor.CurrentLayerNum].PixelAssignments;
+                Dictionary<int, PixelAssignmentData> currentLayerAssignments = Editor.Anim.Frames[i].Layers[Editor.CurrentLayerNum].PixelAssignments;
 
                 var frameLinks = new Dictionary<int, PixelAssignmentData>();
                 foreach (var kvp in Editor.Anim.Frames[i].Layers[Editor.CurrentLayerNum].PixelAssignments)
@@ -178,7 +178,7 @@ namespace ValbeVan
 
                                 if (Editor.PixelAssignmentHandler.DoesAssignmentExist(i, Editor.CurrentLayerNum, linkIndex))
                                 {
-                                    links.Add(currentLayer[linkIndex].pixelDataIndex);
+                                    links.Add(currentLayerAssignments[linkIndex].pixelDataIndex);
                                 }
                             }
                         }

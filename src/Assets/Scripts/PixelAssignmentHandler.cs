@@ -127,34 +127,34 @@ namespace ValbeVan {
                 _numericTimer -= Time.deltaTime;
             }
 
-            int num = -1;
+            int pressedNum = -1;
             if(HotkeyManager.PixelAssign0) {
-                num = 0;
+                pressedNum = 0;
             } else if(HotkeyManager.PixelAssign1) {
-                num = 1;
+                pressedNum = 1;
             } else if(HotkeyManager.PixelAssign2) {
-                num = 2;
+                pressedNum = 2;
             } else if(HotkeyManager.PixelAssign3) {
-                num = 3;
+                pressedNum = 3;
             } else if(HotkeyManager.PixelAssign4) {
-                num = 4;
+                pressedNum = 4;
             } else if(HotkeyManager.PixelAssign5) {
-                num = 5;
+                pressedNum = 5;
             } else if(HotkeyManager.PixelAssign6) {
-                num = 6;
+                pressedNum = 6;
             } else if(HotkeyManager.PixelAssign7) {
-                num = 7;
+                pressedNum = 7;
             } else if(HotkeyManager.PixelAssign8) {
-                num = 8;
+                pressedNum = 8;
             } else if(HotkeyManager.PixelAssign9) {
-                num = 9;
+                pressedNum = 9;
             }
 
-            if(num != -1) {
+            if(pressedNum != -1) {
                 if(IsSettingNumericValue) {
-                    SetCurrentDataNum(CurrentDataNum * 10 + num);
+                    SetCurrentDataNum(CurrentDataNum * 10 + pressedNum);
                 } else {
-                    SetCurrentDataNum(num);
+                    SetCurrentDataNum(pressedNum);
                 }
                 _numericTimer = NUMERIC_SET_DELAY;
 
@@ -248,8 +248,8 @@ namespace ValbeVan {
         }
 
         private void LabelPixelAssignments() {
-            Dictionary<int, PixelAssignmentData> matches = Editor.CurrentFrameData.Layers[Editor.CurrentLayerNum].PixelAssignments;
-            List<int> keys = matches.Keys.ToList();
+            Dictionary<int, PixelAssignmentData> assignments = Editor.CurrentFrameData.Layers[Editor.CurrentLayerNum].PixelAssignments;
+            List<int> keys = assignments.Keys.ToList();
 
             Color32[] colors = Editor.CurrentFrameData.Layers[Editor.CurrentLayerNum].Pixels;
 
@@ -258,7 +258,7 @@ namespace ValbeVan {
                 if(i >= keys.Count) {break;}
                 int gridIndex = keys[i];
 
-                int pixelNum = matches[gridIndex].pixelDataIndex;
+                int pixelNum = assignments[gridIndex].pixelDataIndex;
                 Vector2 guiPos = CanvasPanel.GetGUIPosForPixelPos(CanvasPanel.GetPixelPosForGridIndex(gridIndex));
 
                 Color32 color32 = colors[gridIndex];
@@ -358,18 +358,18 @@ namespace ValbeVan {
             int max = assignmentNums[0];
 
             for(int i = 0; i < assignmentNums.Count; i++) {
-                int a = assignmentNums[i];
-                if(a != max && a != max + 1) {
+                int assignmentNum = assignmentNums[i];
+                if(assignmentNum != max && assignmentNum != max + 1) {
                     ranges.Add(new IntRange(min, max));
                     if(ranges.Count >= MOUSE_LABEL_SELECTED_RANGES_LIMIT) {break;}
                     // New range
-                    min = a;
+                    min = assignmentNum;
                 }
                 if(i == assignmentNums.Count - 1) {
-                    ranges.Add(new IntRange(min, a));
+                    ranges.Add(new IntRange(min, assignmentNum));
                     if(ranges.Count >= MOUSE_LABEL_SELECTED_RANGES_LIMIT) {break;}
                 }
-                max = a;
+                max = assignmentNum;
             }
 
             if(ranges.Count > 0) {

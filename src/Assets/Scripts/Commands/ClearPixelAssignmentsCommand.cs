@@ -59,8 +59,8 @@ namespace ValbeVan
         {
             if(commands.Count > 1)
             {
-                Command commandSecondBottom = commands[commands.Count - 2];
-                if (commandSecondBottom.CommandType == CommandType)
+                Command prevCommand = commands[commands.Count - 2];
+                if (prevCommand.CommandType == CommandType)
                     return true;
             }
             return false;

@@ -28,10 +28,10 @@ namespace ValbeVan
                     for (int y = 0; y < rect.height; y++)
                     {
                         int editIndex = CanvasPanel.GetGridIndexForPixelPos(GetCanvasPixelPosForSelectionRectPixelPos(x, y, rect));
-                        int oldAssignedDateIndex = Editor.PixelAssignmentHandler.GetAssignedDataIndex(Editor.CurrentFrameNum, Editor.CurrentLayerNum, editIndex);
-                        if(oldAssignedDateIndex != -1)
+                        int oldAssignedDataIndex = Editor.PixelAssignmentHandler.GetAssignedDataIndex(Editor.CurrentFrameNum, Editor.CurrentLayerNum, editIndex);
+                        if(oldAssignedDataIndex != -1)
                         {
-                            _oldAssignments.Add(editIndex, oldAssignedDateIndex);
+                            _oldAssignments.Add(editIndex, oldAssignedDataIndex);
                             Editor.PixelAssignmentHandler.UnassignPixel(Editor.CurrentFrameNum, Editor.CurrentLayerNum, editIndex);
                             numDeletions++;
                         }
@@ -102,8 +102,8 @@ namespace ValbeVan
         {
             if (commands.Count > 1)
             {
-                Command commandSecondBottom = commands[commands.Count - 2];
-                if (commandSecondBottom.CommandType == CommandType)
+                Command prevCommand = commands[commands.Count - 2];
+                if (prevCommand.CommandType == CommandType)
                     return true;
             }
             return false;

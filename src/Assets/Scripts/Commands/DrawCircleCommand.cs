@@ -61,12 +61,12 @@ namespace ValbeVan
                 return;
             }
             var startPixelPos = CanvasPanel.GetOutOfBoundsPixelPosForMousePos(_startMousePos);
-            var lastPixelPos = CanvasPanel.GetOutOfBoundsPixelPosForMousePos(CanvasPanel.MousePosAABB);
+            var mousePixelPos = CanvasPanel.GetOutOfBoundsPixelPosForMousePos(CanvasPanel.MousePosAABB);
             var radius = Mathf.RoundToInt((CanvasPanel.MousePosAABB - _startMousePos).magnitude / CanvasPanel.PixelSize.x);
 
-            if (!lastPixelPos.Equals(_lastMousePixelPos))
+            if (!mousePixelPos.Equals(_lastMousePixelPos))
             {
-                _lastMousePixelPos = lastPixelPos;
+                _lastMousePixelPos = mousePixelPos;
                 RefreshCircle(startPixelPos.x, startPixelPos.y, radius);
             }
         }

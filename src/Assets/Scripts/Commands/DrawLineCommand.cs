@@ -57,11 +57,11 @@ namespace ValbeVan
                 Finish();
                 return;
             }
-            var lastPixelPos = CanvasPanel.GetOutOfBoundsPixelPosForMousePos(CanvasPanel.MousePosAABB);
+            var mousePixelPos = CanvasPanel.GetOutOfBoundsPixelPosForMousePos(CanvasPanel.MousePosAABB);
 
-            if (!lastPixelPos.Equals(_lastPixelPos))
+            if (!mousePixelPos.Equals(_lastPixelPos))
             {
-                _lastPixelPos = lastPixelPos;
+                _lastPixelPos = mousePixelPos;
                 DrawLine();
             }
         }

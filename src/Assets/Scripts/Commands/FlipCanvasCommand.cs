@@ -51,12 +51,12 @@ namespace ValbeVan
                 for (int layerNum = 0; layerNum < Editor.Anim.NumLayers; layerNum++)
                 {
                     Dictionary<int, PixelAssignmentData> flippedAssignments = new Dictionary<int, PixelAssignmentData>();
-                    Color32[] newArray = new Color32[w * h];
+                    Color32[] flippedPixels = new Color32[w * h];
                     for (int xpos = 0; xpos < Editor.Anim.Width; xpos++)
                     {
                         for (int ypos = 0; ypos < Editor.Anim.Height; ypos++)
                         {
-                            int originateIndex = ypos * Editor.Anim.Width + xpos;
+                            int originalIndex = ypos * Editor.Anim.Width + xpos;
                             IntVector2 flippedPos;
                             if (horizontal)
                             {
@@ -67,15 +67,15 @@ namespace ValbeVan
                                 flippedPos = new IntVector2(xpos, Editor.Anim.Height - 1 - ypos);
                             }
                             int flippedIndex = flippedPos.y * w + flippedPos.x;
-                            newArray[flippedIndex] = Editor.Anim.Frames[frameNum].Layers[layerNum].Pixels[originateIndex];
+                            flippedPixels[flippedIndex] = Editor.Anim.Frames[frameNum].Layers[layerNum].Pixels[originalIndex];
                             PixelAssignmentData assignmentData;
-                            if (PixelAssignmentHandler.GetAssignmentData(frameNum, layerNum, originateIndex, out assignmentData))
+                            if (PixelAssignmentHandler.GetAssignmentData(frameNum, layerNum, originalIndex, out assignmentData))
                             {
                                 flippedAssignments.Add(flippedIndex, assignmentData);
                             }
                         }
                     }
-                    Editor.Anim.Frames[frameNum].Layers[layerNum].Pixels = newArray;
+                    Editor.Anim.Frames[frameNum].Layers[layerNum].Pixels = flippedPixels;
                     Editor.Anim.Frames[frameNum].Layers[layerNum].PixelAssignments = flippedAssignments;
                 }
             }

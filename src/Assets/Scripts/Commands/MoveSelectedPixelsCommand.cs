@@ -227,12 +227,12 @@ namespace ValbeVan
         {
           for (int y = 0; y < r.height; y++)
           {
-            IntVector2 agp = GetCanvasPixelPosForSelectionRectPixelPos(x, y, r);
-            if (CanvasPanel.IsPixelPosInBounds(agp))
+            IntVector2 canvasPixelPos = GetCanvasPixelPosForSelectionRectPixelPos(x, y, r);
+            if (CanvasPanel.IsPixelPosInBounds(canvasPixelPos))
             {
-              int agi = CanvasPanel.GetGridIndexForPixelPos(agp);
-              Editor.CurrentLayerData.Pixels[agi] = Color.clear;
-              Editor.PixelAssignmentHandler.UnassignPixel(Editor.CurrentFrameNum, Editor.CurrentLayerNum, agi);
+              int canvasPixelIndex = CanvasPanel.GetGridIndexForPixelPos(canvasPixelPos);
+              Editor.CurrentLayerData.Pixels[canvasPixelIndex] = Color.clear;
+              Editor.PixelAssignmentHandler.UnassignPixel(Editor.CurrentFrameNum, Editor.CurrentLayerNum, canvasPixelIndex);
             }
           }
         }
@@ -246,24 +246,24 @@ namespace ValbeVan
         {
           for (int y = 0; y < r.height; y++)
           {
-            IntVector2 agp = GetCanvasPixelPosForSelectionRectPixelPos(x, y, r);
-            if (CanvasPanel.IsPixelPosInBounds(agp))
+            IntVector2 canvasPixelPos = GetCanvasPixelPosForSelectionRectPixelPos(x, y, r);
+            if (CanvasPanel.IsPixelPosInBounds(canvasPixelPos))
             {
-              int agi = CanvasPanel.GetGridIndexForPixelPos(agp);
-              if (_oldPixels[agi].a > 0)
+              int canvasPixelIndex = CanvasPanel.GetGridIndexForPixelPos(canvasPixelPos);
+              if (_oldPixels[canvasPixelIndex].a > 0)
               {
                 // Get the new grid index.
-                IntVector2 newmovedelta = rd.moveFunc(_currMoveAmount);
-                IntRect newr = new IntRect(r.xMin + newmovedelta.x, r.yMin + newmovedelta.y, r.width, r.height);
-                IntVector2 newgp = GetCanvasPixelPosForSelectionRectPixelPos(x, y, newr);
+                IntVector2 moveDelta = rd.moveFunc(_currMoveAmount);
+                IntRect newRect = new IntRect(r.xMin + moveDelta.x, r.yMin + moveDelta.y, r.width, r.height);
+                IntVector2 newCanvasPixelPos = GetCanvasPixelPosForSelectionRectPixelPos(x, y, newRect);
 
-                if (CanvasPanel.IsPixelPosInBounds(newgp))
+                if (CanvasPanel.IsPixelPosInBounds(newCanvasPixelPos))
                 {
-                  int newgi = CanvasPanel.GetGridIndexForPixelPos(newgp);
-                  Editor.CurrentLayerData.Pixels[newgi] = _oldPixels[agi];
-                  if (_oldPixelAssignments.ContainsKey(agi))
+                  int newCanvasPixelIndex = CanvasPanel.GetGridIndexForPixelPos(newCanvasPixelPos);
+                  Editor.CurrentLayerData.Pixels[newCanvasPixelIndex] = _oldPixels[canvasPixelIndex];
+                  if (_oldPixelAssignments.ContainsKey(canvasPixelIndex))
                   {
-                    Editor.PixelAssignmentHandler.AssignPixel(Editor.CurrentFrameNum, Editor.CurrentLayerNum, newgi, _oldPixelAssignments[agi].pixelDataIndex);
+                    Editor.PixelAssignmentHandler.AssignPixel(Editor.CurrentFrameNum, Editor.CurrentLayerNum, newCanvasPixelIndex, _oldPixelAssignments[canvasPixelIndex].pixelDataIndex);
                   }
                 }
               }
@@ -299,10 +299,10 @@ namespace ValbeVan
 
       // Save the rects to be used for undo and redo.
       List<IntRect> rects = new List<IntRect>();
-      IntRect canvasr = new IntRect(IntVector2.Zero, new IntVector2(Editor.Anim.Width, Editor.Anim.Height));
+      IntRect canvasRect = new IntRect(IntVector2.Zero, new IntVector2(Editor.Anim.Width, Editor.Anim.Height));
       foreach (IntRect rect in SelectionRects)
       {
-        if (rect.Overlaps(canvasr))
+        if (rect.Overlaps(canvasRect))
         {
           int minx = Mathf.Max(rect.xMin, 0);
           int miny = Mathf.Max(rect.yMin, 0);

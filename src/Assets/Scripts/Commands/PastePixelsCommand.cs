@@ -15,13 +15,13 @@ namespace ValbeVan
             // Copy pixels
             _pastedPixels = new List<Color32[]>();
             var copyStart = 0;
-            foreach (var pArray in pixels)
+            foreach (var rectPixels in pixels)
             {
-                var arr = new Color32[pArray.Length];
-                pArray.CopyTo( arr, 0 );
-                _pastedPixels.Add( arr );
-                _copyStarts.Add( arr, copyStart );
-                copyStart += arr.Length;
+                var pixelsCopy = new Color32[rectPixels.Length];
+                rectPixels.CopyTo( pixelsCopy, 0 );
+                _pastedPixels.Add( pixelsCopy );
+                _copyStarts.Add( pixelsCopy, copyStart );
+                copyStart += pixelsCopy.Length;
             }
             // Copy assignments
             _pixelAssignments = new Dictionary<int,int>(relativePixelAssignments);
@@ -64,103 +64,103 @@ namespace ValbeVan
             // Generate the paste rects
             for (int i = 0; i < SelectionRects.Count; ++i)
             {
-                var r = SelectionRects[i];
-                var p = _pastedPixels[i];
+                var rect = SelectionRects[i];
+                var pixels = _pastedPixels[i];
                 _rectDatas.Add( new PasteRectData( (v, vr) => new IntVector2( v.x, v.y ),
                     v => new IntVector2( v.x, v.y ),
-                    r,
-                    p ) );
+                    rect,
+                    pixels ) );
 
                 if (Editor.MirroringHandler.MirrorX)
                 {
-                    var mirroredRects = Editor.MirroringHandler.GetHorizontallyMirroredIntRect( r );
+                    var mirroredRects = Editor.MirroringHandler.GetHorizontallyMirroredIntRect( rect );
                     foreach (var mr in mirroredRects)
                     {
                         _rectDatas.Add( new PasteRectData( (v, vr) => new IntVector2( vr.width - 1 - v.x, v.y ),
                             v => new IntVector2( -v.x, v.y ),
                             mr,
-                            p ) );
+                            pixels ) );
                     }
                 }
 
                 if (Editor.MirroringHandler.MirrorY)
                 {
-                    var mirroredRects = Editor.MirroringHandler.GetVerticallyMirroredIntRect( r );
+                    var mirroredRects = Editor.MirroringHandler.GetVerticallyMirroredIntRect( rect );
                     foreach (var mr in mirroredRects)
                     {
                         _rectDatas.Add( new PasteRectData( (v, vr) => new IntVector2( v.x, vr.height - 1 - v.y ),
                             v => new IntVector2( v.x, -v.y ),
                             mr,
-                            p ) );
+                            pixels ) );
                     }
                 }
 
                 if (Editor.MirroringHandler.MirrorX && Editor.MirroringHandler.MirrorY)
                 {
-                    var mirroredRects = Editor.MirroringHandler.GetBothMirroredIntRect( r );
+                    var mirroredRects = Editor.MirroringHandler.GetBothMirroredIntRect( rect );
                     foreach (var mr in mirroredRects)
                     {
                         _rectDatas.Add( new PasteRectData( (v, vr) => new IntVector2( vr.width - 1 - v.x, vr.height - 1 - v.y ),
                             v => new IntVector2( -v.x, -v.y ),
                             mr,
-                            p ) );
+                            pixels ) );
                     }
                 }
 
                 if (Editor.MirroringHandler.MirrorDiamondX)
                 {
-                    var mirroredRects = Editor.MirroringHandler.GetHorizontallyMirroredIntRectDiamond( r );
+                    var mirroredRects = Editor.MirroringHandler.GetHorizontallyMirroredIntRectDiamond( rect );
                     foreach (var mr in mirroredRects)
                     {
                         _rectDatas.Add( new PasteRectData( (v, vr) => new IntVector2( vr.width - 1 - v.y, vr.height - 1 - v.x ),
                             v => new IntVector2( -v.y, -v.x ),
                             mr,
-                            p ) );
+                            pixels ) );
                     }
                 }
 
                 if (Editor.MirroringHandler.MirrorDiamondY)
                 {
-                    var mirroredRects = Editor.MirroringHandler.GetVerticallyMirroredIntRectDiamond( r );
+                    var mirroredRects = Editor.MirroringHandler.GetVerticallyMirroredIntRectDiamond( rect );
                     foreach (var mr in mirroredRects)
                     {
                         _rectDatas.Add( new PasteRectData( (v, vr) => new IntVector2( v.y, v.x ),
                             v => new IntVector2( v.y, v.x ),
                             mr,
-                            p ) );
+                            pixels ) );
                     }
                 }
 
                 if (Editor.MirroringHandler.MirrorDiamondX && Editor.MirroringHandler.MirrorDiamondY)
                 {
-                    var mirroredRects = Editor.MirroringHandler.GetBothMirroredIntRectDiamond( r );
+                    var mirroredRects = Editor.MirroringHandler.GetBothMirroredIntRectDiamond( rect );
                     foreach (var mr in mirroredRects)
                     {
                         _rectDatas.Add( new PasteRectData( (v, vr) => new IntVector2( vr.width - 1 - v.x, vr.height - 1 - v.y ),
                             v => new IntVector2( -v.x, -v.y ),
                             mr,
-                            p ) );
+                            pixels ) );
                     }
                 }
 
                 if (Editor.MirroringHandler.AllMirror)
                 {
-                    var mirroredRects1 = Editor.MirroringHandler.GetAllMirroredIntRect1( r );
+                    var mirroredRects1 = Editor.MirroringHandler.GetAllMirroredIntRect1( rect );
                     foreach (var mr in mirroredRects1)
                     {
                         _rectDatas.Add( new PasteRectData( (v, vr) => new IntVector2( vr.width - 1 - v.y, v.x ),
                             v => new IntVector2( -v.y, v.x ),
                             mr,
-                            p ) );
+                            pixels ) );
                     }
 
-                    var mirroredRects2 = Editor.MirroringHandler.GetAllMirroredIntRect2( r );
+                    var mirroredRects2 = Editor.MirroringHandler.GetAllMirroredIntRect2( rect );
                     foreach (var mr in mirroredRects2)
                     {
                         _rectDatas.Add( new PasteRectData( (v, vr) => new IntVector2( v.y, vr.height - 1 - v.x ),
                             v => new IntVector2( v.y, -v.x ),
                             mr,
-                            p ) );
+                            pixels ) );
                     }
                 }
             }
@@ -174,11 +174,11 @@ namespace ValbeVan
         {
             if (Input.GetMouseButtonDown( (int) MouseButton.Left ))
             {
-                int selectionX, selectionY;
-                if (CanvasPanel.GetPixelPosForMousePos( CanvasPanel.MousePosAABB, out selectionX, out selectionY ))
+                int mouseX, mouseY;
+                if (CanvasPanel.GetPixelPosForMousePos( CanvasPanel.MousePosAABB, out mouseX, out mouseY ))
                 {
                     // If the start pos is inside the selection we're about to paste into, start drag operation
-                    if (Editor.SelectionHandler.DoesSelectionContainPos( new IntVector2(selectionX, selectionY )))
+                    if (Editor.SelectionHandler.DoesSelectionContainPos( new IntVector2(mouseX, mouseY )))
                     {
                         _startPixelPos = CanvasPanel.GetOutOfBoundsPixelPosForMousePos( CanvasPanel.MousePosAABB );
                     }

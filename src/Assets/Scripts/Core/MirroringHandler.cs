@@ -42,8 +42,8 @@ namespace ValbeVan {
             _inputTimer += dt;
 
             if (_inputTimer >= INPUT_DELAY && _inputBuffer.Count > 0) {
-                var cmd = _inputBuffer[_inputBuffer.Count - 1];
-                if (cmd == KeyCode.A || cmd == KeyCode.D) {
+                var key = _inputBuffer[_inputBuffer.Count - 1];
+                if (key == KeyCode.A || key == KeyCode.D) {
                     if (Editor.Anim.Settings.IsRotated) {
                         ToggleMirrorDiamondX();
                     } else {
@@ -52,7 +52,7 @@ namespace ValbeVan {
 
                     _inputBuffer.Clear();
                     _inputTimer = 0f;
-                } else if (cmd == KeyCode.W || cmd == KeyCode.S) {
+                } else if (key == KeyCode.W || key == KeyCode.S) {
                     if (Editor.Anim.Settings.IsRotated) {
                         ToggleMirrorDiamondY();
                     } else {
@@ -414,15 +414,15 @@ namespace ValbeVan {
         public List<IntRect> GetBothMirroredIntRectDiamond(IntRect rect) {
             _rects.Clear();
 
-            var orect = new List<IntRect>();
-            orect.AddRange(GetVerticallyMirroredIntRectDiamond(rect));
+            var firstMirroredRects = new List<IntRect>();
+            firstMirroredRects.AddRange(GetVerticallyMirroredIntRectDiamond(rect));
 
-            foreach (var r in orect) {
-                var orect2 = new List<IntRect>();
-                orect2.AddRange(GetHorizontallyMirroredIntRectDiamond(r));
-                _rects.Clear(); // the helper refilled the shared list with what orect2 holds
+            foreach (var r in firstMirroredRects) {
+                var secondMirroredRects = new List<IntRect>();
+                secondMirroredRects.AddRange(GetHorizontallyMirroredIntRectDiamond(r));
+                _rects.Clear(); // the helper refilled the shared list with what secondMirroredRects holds
 
-                foreach (var r2 in orect2) {
+                foreach (var r2 in secondMirroredRects) {
                     _rects.Add(r2);                   
                 }
             }
@@ -433,15 +433,15 @@ namespace ValbeVan {
         public List<IntRect> GetAllMirroredIntRect1(IntRect rect) {
             _rects.Clear();
 
-            var orect = new List<IntRect>();
-            orect.AddRange(GetHorizontallyMirroredIntRectDiamond(rect));
+            var firstMirroredRects = new List<IntRect>();
+            firstMirroredRects.AddRange(GetHorizontallyMirroredIntRectDiamond(rect));
 
-            foreach (var r in orect) {
-                var orect2 = new List<IntRect>();
-                orect2.AddRange(GetVerticallyMirroredIntRect(r));
-                _rects.Clear(); // the helper refilled the shared list with what orect2 holds
+            foreach (var r in firstMirroredRects) {
+                var secondMirroredRects = new List<IntRect>();
+                secondMirroredRects.AddRange(GetVerticallyMirroredIntRect(r));
+                _rects.Clear(); // the helper refilled the shared list with what secondMirroredRects holds
 
-                foreach (var r2 in orect2) {
+                foreach (var r2 in secondMirroredRects) {
                     _rects.Add(r2);                   
                 }
             }
@@ -452,15 +452,15 @@ namespace ValbeVan {
         public List<IntRect> GetAllMirroredIntRect2(IntRect rect) {
             _rects.Clear();
 
-            var orect = new List<IntRect>();
-            orect.AddRange(GetHorizontallyMirroredIntRect(rect));
+            var firstMirroredRects = new List<IntRect>();
+            firstMirroredRects.AddRange(GetHorizontallyMirroredIntRect(rect));
 
-            foreach (var r in orect) {
-                var orect2 = new List<IntRect>();
-                orect2.AddRange(GetVerticallyMirroredIntRectDiamond(r));
-                _rects.Clear(); // the helper refilled the shared list with what orect2 holds
+            foreach (var r in firstMirroredRects) {
+                var secondMirroredRects = new List<IntRect>();
+                secondMirroredRects.AddRange(GetVerticallyMirroredIntRectDiamond(r));
+                _rects.Clear(); // the helper refilled the shared list with what secondMirroredRects holds
 
-                foreach (var r2 in orect2) {
+                foreach (var r2 in secondMirroredRects) {
                     _rects.Add(r2);                   
                 }
             }

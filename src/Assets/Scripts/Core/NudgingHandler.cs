@@ -32,23 +32,23 @@ namespace ValbeVan {
             _inputTimer += dt;
 
             if (_inputTimer >= INPUT_DELAY && _inputBuffer.Count > 0) {
-                var cmd = _inputBuffer[_inputBuffer.Count - 1];
-                if (cmd == KeyCode.LeftArrow) {
+                var key = _inputBuffer[_inputBuffer.Count - 1];
+                if (key == KeyCode.LeftArrow) {
                     Nudge(new IntVector2(-1, -1));
 
                     _inputBuffer.Clear();
                     _inputTimer = 0f;
-                } else if (cmd == KeyCode.DownArrow) {
+                } else if (key == KeyCode.DownArrow) {
                     Nudge(new IntVector2(1, -1));
                     
                     _inputBuffer.Clear();
                     _inputTimer = 0f;
-                } else if (cmd == KeyCode.RightArrow) {
+                } else if (key == KeyCode.RightArrow) {
                     Nudge(new IntVector2(1, 1));
 
                     _inputBuffer.Clear();
                     _inputTimer = 0f;
-                } else if (cmd == KeyCode.UpArrow) {
+                } else if (key == KeyCode.UpArrow) {
                     Nudge(new IntVector2(-1, 1));
                 
                     _inputBuffer.Clear();

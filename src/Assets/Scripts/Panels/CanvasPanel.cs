@@ -310,12 +310,12 @@ namespace ValbeVan
         y = -1;
         return false;
       }
-      Vector2 pixelIndex = new Vector2(
+      Vector2 localMousePos = new Vector2(
         mousePosAABB.x - windowRectMinusBorder.x,
         mousePosAABB.y - windowRectMinusBorder.y
       );
-      x = Mathf.FloorToInt(pixelIndex.x / (windowRectMinusBorder.width / Editor.Anim.Width));
-      y = Editor.Anim.Height - 1 - Mathf.FloorToInt(pixelIndex.y / (windowRectMinusBorder.height / Editor.Anim.Height));
+      x = Mathf.FloorToInt(localMousePos.x / (windowRectMinusBorder.width / Editor.Anim.Width));
+      y = Editor.Anim.Height - 1 - Mathf.FloorToInt(localMousePos.y / (windowRectMinusBorder.height / Editor.Anim.Height));
       return true;
     }
 
@@ -341,12 +341,12 @@ namespace ValbeVan
     {
       Rect windowRectMinusBorder = new Rect(WindowRect.position + new Vector2(BorderSize, BorderSize),
         WindowRect.size - new Vector2(BorderSize, BorderSize) * 2);
-      Vector2 pixelIndex = new Vector2(
+      Vector2 localMousePos = new Vector2(
         mousePosAABB.x - windowRectMinusBorder.x,
         mousePosAABB.y - windowRectMinusBorder.y
       );
-      int x = Mathf.FloorToInt(pixelIndex.x / (windowRectMinusBorder.width / Editor.Anim.Width));
-      int y = Editor.Anim.Height - 1 - Mathf.FloorToInt(pixelIndex.y / (windowRectMinusBorder.height / Editor.Anim.Height));
+      int x = Mathf.FloorToInt(localMousePos.x / (windowRectMinusBorder.width / Editor.Anim.Width));
+      int y = Editor.Anim.Height - 1 - Mathf.FloorToInt(localMousePos.y / (windowRectMinusBorder.height / Editor.Anim.Height));
       return new IntVector2(x, y);
     }
 
@@ -549,9 +549,9 @@ namespace ValbeVan
       }
       if (Editor.MirroringHandler.MirrorDiamondY)
       {
-        Vector2 u1 = new Vector2(GridRect.position.x, GridRect.position.y + GridRect.height),
-          u2 = new Vector2(GridRect.position.x + GridRect.width, GridRect.position.y);
-        LineManager.Instance.DrawDebugLine(u1, u2, mirrorLineActiveOrInactiveColor, 1f);
+        Vector2 dy1 = new Vector2(GridRect.position.x, GridRect.position.y + GridRect.height),
+          dy2 = new Vector2(GridRect.position.x + GridRect.width, GridRect.position.y);
+        LineManager.Instance.DrawDebugLine(dy1, dy2, mirrorLineActiveOrInactiveColor, 1f);
       }
       LineManager.Instance.RenderLines();
     }

@@ -340,26 +340,26 @@ namespace ValbeVan {
 			// Confirmed.
 			if( JustConfirmed() ) {
 				if(GUI.GetNameOfFocusedControl() == "WIDTH") {
-					int num;
-					bool parseSuccess = int.TryParse(_widthStr, out num);
+					int width;
+					bool parseSuccess = int.TryParse(_widthStr, out width);
 					if(parseSuccess
-							&& num > 0 
-							&& num != Editor.Anim.Width)
-						Editor.CommandHandler.BeginCommand( new SetCanvasDimensionsCommand(num, Editor.Anim.Height) );
+							&& width > 0 
+							&& width != Editor.Anim.Width)
+						Editor.CommandHandler.BeginCommand( new SetCanvasDimensionsCommand(width, Editor.Anim.Height) );
 				}
 				else if(GUI.GetNameOfFocusedControl() == "HEIGHT") {
-					int num;
-					bool parseSuccess = int.TryParse(_heightStr, out num);
+					int height;
+					bool parseSuccess = int.TryParse(_heightStr, out height);
 					if(parseSuccess
-							&& num > 0 
-							&& num != Editor.Anim.Height)
-						Editor.CommandHandler.BeginCommand( new SetCanvasDimensionsCommand(Editor.Anim.Width, num) );
+							&& height > 0 
+							&& height != Editor.Anim.Height)
+						Editor.CommandHandler.BeginCommand( new SetCanvasDimensionsCommand(Editor.Anim.Width, height) );
 				}
 				else if(GUI.GetNameOfFocusedControl() == "CURRENT_FRAME_TIME") {
-					float num;
-					bool parseSuccess = float.TryParse(_frameTimeStr, out num);
-					if(parseSuccess && num > 0)
-						Editor.CommandHandler.BeginCommand( new SetFrameTimeCommand(Editor.CurrentFrameNum, num) );
+					float frameTime;
+					bool parseSuccess = float.TryParse(_frameTimeStr, out frameTime);
+					if(parseSuccess && frameTime > 0)
+						Editor.CommandHandler.BeginCommand( new SetFrameTimeCommand(Editor.CurrentFrameNum, frameTime) );
 				}
 			}
 			// Cancelled.
